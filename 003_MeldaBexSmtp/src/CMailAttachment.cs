@@ -1,0 +1,42 @@
+namespace MeldaBex.Smtp
+{
+    using Microsoft.VisualBasic.CompilerServices;
+    using System;
+
+    /// <summary>
+    /// Holds the file path or web address of one attachment.
+    /// </summary>
+    public class CMailAttachment
+    {
+        private string strfilename;
+
+        public CMailAttachment(string source)
+        {
+            strfilename = source;
+        }
+
+        public object AttachmentSource
+        {
+            get
+            {
+                return strfilename;
+            }
+        }
+
+        /// <summary>
+        /// An http address is downloaded to a temporary file and that path is returned; any other
+        /// scheme yields the source unchanged.
+        /// </summary>
+        internal string GetFilePathAndName()
+        {
+            // A relative path throws here, because Uri requires an absolute form.
+            Uri uri = new Uri(StringType.FromObject(this.AttachmentSource));
+            // Only "http" is matched, so an https address is returned as given.
+            if (StringType.StrCmp(uri.Scheme.ToLower(), "http", false) == 0)
+            {
+                return CMailUtils.SaveTextFromUrl(StringType.FromObject(this.AttachmentSource));
+            }
+            return StringType.FromObject(this.AttachmentSource);
+        }
+    }
+}

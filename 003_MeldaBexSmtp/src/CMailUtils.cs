@@ -1,0 +1,203 @@
+namespace MeldaBex.Smtp
+{
+    using Microsoft.VisualBasic.CompilerServices;
+    using System;
+    using System.Collections;
+    using System.IO;
+    using System.Net;
+    using System.Text;
+    using System.Text.RegularExpressions;
+
+    /// <summary>
+    /// Static helpers that read text, download files and rewrite HTML for the message builder.
+    /// </summary>
+    internal class CMailUtils
+    {
+        /// <summary>
+        /// Reads the whole file in 1024-byte chunks and decodes it as ASCII, so bytes above 127
+        /// come back as question marks.
+        /// </summary>
+        internal static string GetTextFromFile(string filename)
+        {
+            byte[] buffer;
+            FileStream stream = File.OpenRead(filename);
+            MemoryStream stream2 = new MemoryStream();
+            buffer = new byte[0x400];
+            while (true)
+            {
+                int num = stream.Read(buffer, 0, buffer.Length);
+                if (num <= 0)
+                {
+                    break;
+                }
+                stream2.Write(buffer, 0, num);
+            }
+            // Decoding happens only after the loop, so a multi-byte sequence split across two
+            // chunks is still seen whole.
+            string @string = Encoding.ASCII.GetString(stream2.ToArray());
+            stream.Close();
+            stream2.Close();
+            return @string;
+        }
+
+        /// <summary>
+        /// Downloads the response body into memory and decodes it as ASCII; the server's declared
+        /// charset is not consulted.
+        /// </summary>
+        internal static string GetTextFromUrl(string url)
+        {
+            byte[] buffer;
+            MemoryStream stream = new MemoryStream();
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            Stream responseStream = response.GetResponseStream();
+            buffer = new byte[0x400];
+            while (true)
+            {
+                int num = responseStream.Read(buffer, 0, 0x400);
+                if (num <= 0)
+                {
+                    break;
+                }
+                stream.Write(buffer, 0, num);
+            }
+            byte[] buffer3 = stream.ToArray();
+            stream.Close();
+            responseStream.Close();
+            response.Close();
+            return Encoding.ASCII.GetString(buffer3);
+        }
+
+        /// <summary>
+        /// Downloads the response into a new temporary file and returns its path; deleting that
+        /// file is left to the caller.
+        /// </summary>
+        internal static string SaveTextFromUrl(string url)
+        {
+            byte[] buffer;
+            string tempFileName = Path.GetTempFileName();
+            // FileMode.Open works here because GetTempFileName has already created the file with
+            // zero length.
+            FileStream stream = File.Open(tempFileName, FileMode.Open);
+            HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
+            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            Stream responseStream = response.GetResponseStream();
+            buffer = new byte[0x400];
+            while (true)
+            {
+                int num = responseStream.Read(buffer, 0, 0x400);
+                if (num <= 0)
+                {
+                    break;
+                }
+                stream.Write(buffer, 0, num);
+            }
+            stream.Close();
+            responseStream.Close();
+            response.Close();
+            return tempFileName;
+        }
+
+        internal static string GetBaseUrl(string url)
+        {
+            int length = url.LastIndexOf("/");
+            if (length < 0)
+            {
+                return url;
+            }
+            return url.Substring(0, length);
+        }
+
+        /// <summary>
+        /// Collects distinct src values that end in gif, jpg, jpeg or bmp, in order of first
+        /// appearance, with surrounding quotes removed.
+        /// </summary>
+        internal static ArrayList GetEmbeddedImageList(string text)
+        {
+            Match match;
+            // Group 1 takes either a double-quoted value or a run of non-space characters, so a
+            // single-quoted value keeps its quotes.
+            Regex regex = new Regex("src\\s*=\\s*(?:\"(?<1>[^\"]*)\"|(?<1>\\S+))", RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase);
+            ArrayList list = new ArrayList();
+            match = regex.Match(text);
+            while (match.Success)
+            {
+                string str = match.Groups[1].Value;
+                str = str.Replace("<", "");
+                str = str.Replace(">", "");
+                // The suffix test is case-sensitive, so a name ending in ".GIF" is not collected.
+                if ((((str.EndsWith(".gif") | str.EndsWith(".gif'")) | str.EndsWith(".gif\"")) | str.EndsWith(".jpg")) | str.EndsWith(".jpg'") | str.EndsWith(".jpg \"") | str.EndsWith(".jpeg") | str.EndsWith(".jpeg'") | str.EndsWith(".jpeg'\"") | str.EndsWith(".bmp") | str.EndsWith(".bmp'") | str.EndsWith(".bmp\""))
+                {
+                    // A value that opens with a quote is added only if it also ends with one, and
+                    // then both are dropped.
+                    if (str.StartsWith("'") | str.StartsWith("\""))
+                    {
+                        if ((str.EndsWith("'") | str.EndsWith("\"")) && !list.Contains(str.Substring(1, str.Length - 2)))
+                        {
+                            list.Add(str.Substring(1, str.Length - 2));
+                        }
+                    }
+                    else if (!list.Contains(str.Substring(0, str.Length)))
+                    {
+                        list.Add(str.Substring(0, str.Length));
+                    }
+                }
+                match = match.NextMatch();
+            }
+            return list;
+        }
+
+        /// <summary>
+        /// Points the first href ending in ".css" at "cid:mcss" and appends the matching MIME part
+        /// to the end of the text.
+        /// </summary>
+        internal static string GetBodyWithCssCid(string text)
+        {
+            Regex regex = new Regex("href\\s*=\\s*(?:\"(?<1>[^\"]*)\"|(?<1>\\S+))", RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase);
+            Match match = regex.Match(text);
+            StringBuilder builder = new StringBuilder();
+            string strSource = "";
+            int num = 0;
+            int num2 = 0;
+            while (match.Success)
+            {
+                string str2 = match.Groups[1].Value;
+                str2 = str2.Replace("<", "");
+                str2 = str2.Replace(">", "");
+                if ((str2.EndsWith(".css") | str2.EndsWith(".css'")) | str2.EndsWith(".css\""))
+                {
+                    if (str2.StartsWith("'") | str2.StartsWith("\""))
+                    {
+                        if (str2.EndsWith("'") | str2.EndsWith("\""))
+                        {
+                            strSource = str2.Substring(1, str2.Length - 2);
+                            // Plus one skips the opening quote that group 1 keeps for a
+                            // single-quoted value.
+                            num = (match.Groups[1].Index - num2) + 1;
+                            text = text.Insert(num, "cid:mcss");
+                            text = text.Remove(num + "cid:mcss".Length, str2.Substring(1, str2.Length - 2).Length);
+                            // The offset tracks how far the text has shifted; with one replacement
+                            // before the loop stops it has no later use.
+                            num2 = ((str2.Length - "cid:mcss".Length) + num2) - 2;
+                        }
+                    }
+                    else
+                    {
+                        strSource = str2.Substring(0, str2.Length);
+                        num = match.Groups[1].Index - num2;
+                        text = text.Insert(num, "cid:mcss");
+                        string str3 = text;
+                        text = str3.Remove(num + "cid:mcss".Length, str2.Substring(0, str2.Length).Length);
+                        num2 = (str2.Length - "cid:mcss".Length) + num2;
+                    }
+                    builder.Append(CMimeUtils.GetMimeCssPart(strSource, "mcss"));
+                    // Only the first stylesheet link is rewritten, since every part shares the
+                    // content ID "mcss".
+                    break;
+                }
+                match = match.NextMatch();
+            }
+            return (text + builder.ToString());
+        }
+    }
+}
