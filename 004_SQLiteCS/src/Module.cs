@@ -6,10 +6,12 @@ using System.Security;
 internal unsafe partial class Module
 {
     /// <summary>Exposed function -- allocs memory</summary>
+    [DllImport( "libc", EntryPoint = "malloc" )]
     [MethodImpl( MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig ), SuppressUnmanagedCodeSecurity]
     public static extern void* @new( uint p0 ) ;
     
     /// <summary>Exposed function -- deletes memory</summary>
+    [DllImport( "libc", EntryPoint = "free" )]
     [MethodImpl( MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig ), SuppressUnmanagedCodeSecurity]
     public static extern void delete( void* p0 ) ;
 
@@ -36,6 +38,7 @@ internal unsafe partial class Module
     }
 
     /// <summary>Exposed function -- provide result to callbacks</summary>
+    [DllImport( "sqlite3", EntryPoint = "sqlite3_result_double" )]
     [MethodImpl( MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig ), SuppressUnmanagedCodeSecurity]
     public static extern void sqlite_set_result_double( sqlite_func* p0, double p1 ) ;
     
@@ -69,6 +72,7 @@ internal unsafe partial class Module
     public static extern sbyte* strdup( sbyte* p0 ) ;
     
     /// <summary>Exposed function -- SQLite runtime -- sets the database wakeup time</summary>
+    [DllImport( "sqlite3", EntryPoint = "sqlite3_busy_timeout" )]
     [MethodImpl( MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig ), SuppressUnmanagedCodeSecurity]
     public static extern void sqlite_busy_timeout( void* p0, int p1 ) ;
     
@@ -93,6 +97,7 @@ internal unsafe partial class Module
     public static extern int sqlite_finalize( void* p0, sbyte** p1 ) ;
     
     /// <summary>Exposed function -- SQLite runtime -- closes a database</summary>
+    [DllImport( "sqlite3", EntryPoint = "sqlite3_close" )]
     [MethodImpl( MethodImplOptions.Unmanaged | MethodImplOptions.PreserveSig ), SuppressUnmanagedCodeSecurity]
     public static extern void sqlite_close( void* p0 ) ;
 

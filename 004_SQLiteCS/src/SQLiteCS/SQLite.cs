@@ -141,6 +141,18 @@ namespace SQLiteCS
             return sqliteWedge->numCols;
         }
 
+        /// <summary>Exported function -- Gets the text of a column of the current row, null for NULL</summary>
+        public string getColumn( int col )
+        {
+            return Module.wedge_column( sqliteWedge, col );
+        }
+
+        /// <summary>Exported function -- Binds text (null for NULL) to a 1-based parameter of the compiled statement</summary>
+        public int bind( int index, string value )
+        {
+            return Module.wedge_bind( sqliteWedge, index, value );
+        }
+
     } // SQLite
 
 } // SQLiteCS
