@@ -148,6 +148,60 @@ namespace MeldaBex.Smtp
         }
 
         /// <summary>
+        /// Points each src value that is in the image list at "cid:img" plus its list index, the
+        /// content ID its MIME part gets; other values stay as they are.
+        /// </summary>
+        internal static string GetBodyWithEmbeddedImageCid(string text, ArrayList images)
+        {
+            return ReplaceAttributeValues(text, "src", delegate(string value)
+            {
+                return images.Contains(value) ? "cid:img" + images.IndexOf(value) : value;
+            });
+        }
+
+        /// <summary>
+        /// Makes each src and href value absolute against the address the body was read from.
+        /// </summary>
+        internal static string ReplaceUrlAbsolute(string text, string url)
+        {
+            return ReplaceAttributeValues(text, "src|href", delegate(string value)
+            {
+                return new Uri(new Uri(url), value).ToString();
+            });
+        }
+
+        /// <summary>
+        /// Finds the values of the named attributes the way GetEmbeddedImageList does (angle
+        /// brackets dropped, and a pair of surrounding quotes) and puts the converted value in
+        /// their place.
+        /// </summary>
+        private static string ReplaceAttributeValues(string text, string names, Converter<string, string> convert)
+        {
+            Regex regex = new Regex("(?:" + names + ")\\s*=\\s*(?:\"(?<1>[^\"]*)\"|(?<1>\\S+))", RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase);
+            StringBuilder builder = new StringBuilder();
+            int num = 0;
+            Match match = regex.Match(text);
+            while (match.Success)
+            {
+                Group group = match.Groups[1];
+                string str = group.Value.Replace("<", "").Replace(">", "");
+                if ((str.Length > 1) && (str.StartsWith("'") | str.StartsWith("\"")) && (str.EndsWith("'") | str.EndsWith("\"")))
+                {
+                    str = str.Substring(1, str.Length - 2);
+                }
+                if (str.Length > 0)
+                {
+                    builder.Append(text, num, group.Index - num);
+                    builder.Append(group.Value.Replace(str, convert(str)));
+                    num = group.Index + group.Length;
+                }
+                match = match.NextMatch();
+            }
+            builder.Append(text, num, text.Length - num);
+            return builder.ToString();
+        }
+
+        /// <summary>
         /// Points the first href ending in ".css" at "cid:mcss" and appends the matching MIME part
         /// to the end of the text.
         /// </summary>

@@ -331,7 +331,7 @@ public class CSmtpMail : ILicensedComponent
       {
         throw (new System.Exception("Error communicating server!"));
       }
-      this.SendText("HELO\r\n");
+      this.SendText("HELO " + System.Net.Dns.GetHostName() + "\r\n");
       if (GetServerStatusCode() != "250")
       {
         throw (new System.Exception("Error communicating server!"));

@@ -127,5 +127,31 @@ internal class CMimeUtils
 
   }
 
+  /// <summary>
+  /// The image file is read whole and sent in base64 under its content ID, which the body points
+  /// to with "cid:". An http source is downloaded to a temporary file first.
+  /// </summary>
+  internal static string GetMimeEmbeddedImagePart(CEmbeddedImage image)
+  {
+    string strFile = image.ImageSource;
+    if (strFile.ToLower().StartsWith("http://"))
+    {
+      strFile = CMailUtils.SaveTextFromUrl(strFile);
+    }
+    // The type comes from the extension: gif, jpeg (also for .jpg) or bmp.
+    string strType = Path.GetExtension(image.ImageSource).TrimStart('.').ToLower();
+    if (strType == "jpg")
+    {
+      strType = "jpeg";
+    }
+    StringBuilder objSB = new StringBuilder();
+    objSB.Append("\r\n--NextMimePart\r\n");
+    objSB.Append("Content-Type: image/" + strType + "\r\n");
+    objSB.Append("Content-Transfer-Encoding: base64\r\n");
+    objSB.Append("Content-ID: <" + image.Cid + ">\r\n\r\n");
+    objSB.Append(Convert.ToBase64String(File.ReadAllBytes(strFile), Base64FormattingOptions.InsertLineBreaks) + "\r\n");
+    return objSB.ToString();
+  }
+
 }
 }

@@ -466,8 +466,8 @@ namespace Client
 			message2.Sender.DisplayName = this.SenderName;
 			message2.Sender.Email = this.SenderEmail;
 			message2.Body = body;
-			message2.BodyFormat = MeldaBex.Smtp.CMailMessageFormat.SimpleHtml;
-			message2.ImageDisplayMode = MeldaBex.Smtp.CMailMessageImageMode.Embedded;
+			message2.BodyFormat = MeldaBex.Smtp.CMailMessageFormat.HTML;
+			message2.ImageDisplayMode = MeldaBex.Smtp.CMailMessageImageMode.Embeded;
 			message2.Subject = subject;
 			// Each embedded image gets the content id of its list index, matching the ids
 			// SaveTempImage and SavePermanentImage wrote into the body.
@@ -492,7 +492,7 @@ namespace Client
 			{
 				MeldaBex.Smtp.CRecipient recipient = new MeldaBex.Smtp.CRecipient(contact.DisplayName, contact.Email);
 				message2.Recipients.Add(recipient);
-				message2.SendMode = MeldaBex.Smtp.CMailSendingMode.Sequential;
+				message2.SendMode = MeldaBex.Smtp.CMailSendingMode.MailingList;
 			}
 
 			MeldaBex.Smtp.CSmtpMail smtp = new MeldaBex.Smtp.CSmtpMail();
