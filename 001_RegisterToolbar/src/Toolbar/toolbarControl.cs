@@ -13,6 +13,7 @@ using BandObjectLib;
 using mshtml;
 using CustomControls;
 using MiveLinDomain;
+using MiveLinDomain.Net;
 using ThreadMessaging;
 using Util;
 
@@ -173,7 +174,7 @@ namespace Toolbar {
 			}
 
 			try {
-				if ( wordExtractor.Status == WordExtractorStatus.parsedOk ) {
+				if ( wordExtractor.Status == WordExtractorStatus.Finished ) {
 					try {
 						this.model.Connection.beginTransaction();
 						MiveLinDomain.DocPeerBase.
