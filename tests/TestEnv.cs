@@ -1,6 +1,10 @@
 using System;
 using System.IO;
 using MiveLinDomain;
+using Xunit;
+
+// Tests share the registry overrides of PathTool, the working directory and the windows of the display.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace PeerMark.Tests
 {
