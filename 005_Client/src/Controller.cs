@@ -230,10 +230,10 @@ namespace Client {
 								this.FilterString = "";
 								this.FilterTag = "";
                                 this.packageListView.SelectedItems.Clear();
-								// Display-mode and list updates are marshalled to the events
+								// Display-mode and list updates are marshalled to the UI
 								// thread, because this loop runs off the UI thread.
-								SystemEvents.InvokeOnEventsThread(displayModelChangedMethod);
-								SystemEvents.InvokeOnEventsThread(updateAllMethod);
+								this.uriList.BeginInvoke(displayModelChangedMethod);
+								this.uriList.BeginInvoke(updateAllMethod);
 							} else if(launchAction.Equals("history")) {
 								this.uriList.DisplaySubMode = UriListDisplaySubMode.HISTORY;
 								this.SortMode = UriListSortMode.HISTORY;
@@ -241,8 +241,8 @@ namespace Client {
 								this.FilterString = "";
 								this.FilterTag = "";
 								this.packageListView.SelectedItems.Clear();
-								SystemEvents.InvokeOnEventsThread(displayModelChangedMethod);
-								SystemEvents.InvokeOnEventsThread(updateAllMethod);
+								this.uriList.BeginInvoke(displayModelChangedMethod);
+								this.uriList.BeginInvoke(updateAllMethod);
 							} else if(launchAction.Equals("search")) {
 								; // NO-OP
 							} // if-else-if
@@ -251,7 +251,7 @@ namespace Client {
 						} // finally
 					} else if(messageType.Equals("database-change")) {
 						try {
-							SystemEvents.InvokeOnEventsThread(updateAllMethod);
+							this.uriList.BeginInvoke(updateAllMethod);
 						} catch(Exception ex) {
 							MessageBox.Show("Exception caught in WatchForMailBox: " + ex.Message);
 						} // finally
@@ -272,7 +272,7 @@ namespace Client {
 									StreamReader stream = new StreamReader(databaseFilename);
 									importer.Import(stream);
 									stream.Close();
-									SystemEvents.InvokeOnEventsThread(updateAllMethod);
+									this.uriList.BeginInvoke(updateAllMethod);
 									MessageBox.Show("Import complete", "Bookmark Import", MessageBoxButtons.OK, MessageBoxIcon.Information);
 								} catch(Exception ex) {
 									MessageBox.Show("Exception caught in WatchForMailBox: " + ex.Message);
@@ -625,9 +625,9 @@ namespace Client {
 					}
 					Thread.Sleep(200);
 					if(!this.needUriListUpdate) {
-						// The rebuild touches controls, so it is marshalled onto the events thread
+						// The rebuild touches controls, so it is marshalled onto the UI thread
 						// rather than run on this background thread.
-						SystemEvents.InvokeOnEventsThread(updateUriListMethod);
+						this.uriList.BeginInvoke(updateUriListMethod);
 					}
 				} catch(Exception) {
 					// Try again in 10 seconds.

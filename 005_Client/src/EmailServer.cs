@@ -5,6 +5,7 @@ using System.Xml;
 using System.Collections;
 using System.Drawing;
 using System.Drawing.Imaging;
+using System.Net;
 using System.Xml.XPath;
 using System.Windows.Forms;
 using MiveLinDomain.Database;
@@ -529,6 +530,53 @@ namespace Client
 			else 
 			{
 				Directory.CreateDirectory(dir);
+			}
+		}
+		/// <summary>
+		/// Sends the same mail as SendPackagesLocal through the peer email server, which embeds the
+		/// images by their bare content ids. A reply other than "OK" is the server's error.
+		/// </summary>
+		public void SendPackagesRemote(string subject, string message, IList packages, IList contacts, MiveLinDomain.Delivery.EmailStyle style)
+		{
+			this.mode = EmailServerMode.REMOTE;		// affects images
+
+			this.PrepareTmpdir();
+			String tmpdir = PathTool.GetPath("emailServer.tmpimagedir", "tmpdir");
+
+			IList imageList = new ArrayList();
+			int numLinks;
+			int numPackages;
+			String body = this.ComposeBody(message, packages, style, tmpdir, imageList, out numLinks, out numPackages);
+
+			ImageFileStruct[] images = new ImageFileStruct[imageList.Count];
+			for (int i = 0; i < imageList.Count; i++) {
+				images[i].cid = this.ImageIndexToMessageId(i);
+				images[i].filename = Path.GetFileName((string) imageList[i]);
+				images[i].data = File.ReadAllBytes((string) imageList[i]);
+			}
+
+			String attachmentFile = Path.Combine(tmpdir, "BookmarkImport.pmark");
+			this.CreateAttachment(packages, attachmentFile);
+			DataFileStruct[] attachments = new DataFileStruct[1];
+			attachments[0].filename = Path.GetFileName(attachmentFile);
+			attachments[0].data = File.ReadAllBytes(attachmentFile);
+
+			String[] toAddr = new String[contacts.Count];
+			String[] toName = new String[contacts.Count];
+			int n = 0;
+			foreach (MiveLinDomain.Contact contact in contacts) {
+				toAddr[n] = contact.Email;
+				toName[n++] = contact.DisplayName;
+			}
+			EmailStruct email = new EmailStruct(subject, toAddr, toName, this.SenderEmail, this.SenderName, body,
+				"", "", DateTool.format(this.model.Connection.FirstRunDate), numLinks, numPackages, Application.ProductVersion);
+
+			if (this.ProxyUrl != null)
+				WebRequest.DefaultWebProxy = new WebProxy(this.ProxyUrl);
+			String reply = XMLRPCServerTool.SendMail(email, images, attachments);
+			if (!reply.Equals("OK"))
+			{
+				throw new Exception(reply);
 			}
 		}
 		public void PreviewPackages(string subject, string message, IList packages, MiveLinDomain.Delivery.EmailStyle style)

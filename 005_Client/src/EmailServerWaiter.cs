@@ -3,8 +3,7 @@ using System.Threading;
 using System.Windows.Forms;
 using System.Collections;
 using System.Collections.Generic;
-using MiveLinDomain.Delivery;
-using Client.Properties;
+using static MiveLinDomain.Delivery;
 
 namespace Client
 {

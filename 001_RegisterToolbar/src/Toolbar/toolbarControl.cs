@@ -250,9 +250,9 @@ namespace Toolbar {
 							if ( watchForDatabaseChangesEnabled == false ) continue;
 							try {
 								// The mailbox loop runs on its own thread, so the toolbar refresh
-								// is marshalled onto the system events thread instead of touching
+								// is marshalled onto the UI thread instead of touching
 								// the controls from here.
-								Microsoft.Win32.SystemEvents.InvokeOnEventsThread( databaseChangedDelegate );
+								this.BeginInvoke( databaseChangedDelegate );
 							}
 							catch (Exception) { }
 						}
@@ -269,7 +269,7 @@ namespace Toolbar {
 								// first-run date, and then the current page is reprocessed against
 								// the new database.
 								MiveLinDomain.Model.SwitchAllDatabaseNames( schema, db, time );
-								Microsoft.Win32.SystemEvents.InvokeOnEventsThread( checkMatchDelegate );
+								this.BeginInvoke( checkMatchDelegate );
 							} catch (Exception) {}
 						}
 					}
