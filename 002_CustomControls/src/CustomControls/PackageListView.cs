@@ -124,6 +124,7 @@ namespace CustomControls
 			this.LabelEdit = true;
             this.helpProvider1.SetShowHelp(this, true);
 			this.Sorting = System.Windows.Forms.SortOrder.Ascending;
+			this.AllowDrop = true;
 			this.DragOver += new System.Windows.Forms.DragEventHandler(this.PackageListView_DragOver);
 			this.DragDrop += new System.Windows.Forms.DragEventHandler(this.PackageListView_DragDrop);
 		}

@@ -519,9 +519,9 @@ namespace CustomControls
 
 		private void textEditor_Validated(object sender, EventArgs e)
 		{
-			this.textEditor.Hide();
 			// ValueChanged is raised only when the text actually changed; the editor is hidden
-			// either way.
+			// either way, afterwards, since hiding it may redraw the rows beneath, which resets
+			// text and index.
 			if (!text.Equals(this.textEditor.Text))
 			{
 				this.text = this.textEditor.Text;
@@ -530,6 +530,7 @@ namespace CustomControls
 					this.ValueChanged(this, new ValueChangedEventArgs(index));
 				}
 			}
+			this.textEditor.Hide();
 			parent.Invalidate(bounds);
 		}
 

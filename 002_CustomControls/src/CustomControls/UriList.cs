@@ -117,6 +117,7 @@ namespace CustomControls
 		private void InitializeComponent()
 		{
 			this.uriItemContextMenu = new ContextMenu();
+			this.ContextMenu = this.uriItemContextMenu;
 
 			this.SelectionMode = SelectionMode.MultiExtended;
 			separatorColor1 = SystemColors.ActiveCaption;
@@ -270,8 +271,40 @@ namespace CustomControls
 		protected override void OnMouseMove(MouseEventArgs e)
 		{
 			this.tipLabel.Hide();
+			// A left drag of selected bookmarks carries their ids to PackageListView.
+			if (e.Button == MouseButtons.Left && Math.Abs(e.X - lastClickLocation.X) + Math.Abs(e.Y - lastClickLocation.Y) > 4 && SelectedDocIds.Count > 0)
+				DoDragDrop("Doc.IdList=" + String.Join(",", new ArrayList(SelectedDocIds).ToArray()), DragDropEffects.Move);
 
 			base.OnMouseMove (e);
+		}
+
+		protected override void OnMouseDown(MouseEventArgs e)
+		{
+			lastClickLocation = new Point(e.X, e.Y);
+			DrawItemAt(lastClickLocation);
+			this.thing.OnMouseDown(e);
+			base.OnMouseDown (e);
+		}
+
+		protected override void OnMouseUp(MouseEventArgs e)
+		{
+			this.thing.OnMouseUp(e);
+			base.OnMouseUp (e);
+		}
+
+		/// <summary>
+		/// thing keeps the bounds and values of the row it drew last, so the row at loc is drawn
+		/// again, alone, before thing is handed a click or an edit there.
+		/// </summary>
+		private void DrawItemAt(Point loc)
+		{
+			int ix = IndexFromPoint(loc);
+			Update();
+			if (ix >= 0)
+			{
+				Invalidate(GetItemRectangle(ix));
+				Update();
+			}
 		}
 
 		protected override void OnMouseHover(EventArgs e)
@@ -406,6 +439,7 @@ namespace CustomControls
 
 		private void EditItemAtClickLocation(object sender, EventArgs e)
 		{
+			DrawItemAt(lastClickLocation);
 			thing.EditItemAtClickLocation(lastClickLocation);
 		}
 	}
