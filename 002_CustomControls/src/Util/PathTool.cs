@@ -40,7 +40,7 @@ namespace Util
 			paths.Add("images",                     System.IO.Path.Combine(commonProgramPath, "images"));
 			paths.Add("package.images.builtin",     System.IO.Path.Combine(commonProgramPath, "packageimages"));
 
-			paths.Add("emailServer.xslfile",        System.IO.Path.Combine(commonProgramPath, "templates\\package.xsl"));
+			paths.Add("emailServer.xslfile",        System.IO.Path.Combine(commonProgramPath, "templates", "package.xsl"));
 			paths.Add("helpfile",                   System.IO.Path.Combine(commonProgramPath, "help_mark.chm"));
 			paths.Add("mivelin.executable",        System.IO.Path.Combine(commonProgramPath, "MiveLin.exe"));
 			paths.Add("mivelin.schemafile",        System.IO.Path.Combine(commonProgramPath, "clientSchema.sql"));
