@@ -97,18 +97,21 @@ public class MailServer
 		for (int i = 0; i < toAddr.Count; i++) message.To.Add(new MailAddress(Decrypt(toAddr[i], iv), Decrypt(toName[i], iv)));
 		message.Subject = Decrypt(mail["subject"], iv);
 
-		// The body names each embedded image by its bare content id.
+		// The body names each embedded image by its bare content id. The images go as inline parts
+		// (Mono's SmtpClient puts an AlternateView with attachments outside the MIME parts).
 		string html = Decrypt(mail["body"], iv);
 		foreach (Hashtable image in images)
-			html = html.Replace("\"" + image["cid"] + "\"", "\"cid:" + image["cid"] + "\"");
-		AlternateView view = AlternateView.CreateAlternateViewFromString(html, Encoding.UTF8, "text/html");
-		foreach (Hashtable image in images)
 		{
-			LinkedResource resource = new LinkedResource(new MemoryStream((byte[])image["data"]), "image/" + Path.GetExtension((string)image["filename"]).TrimStart('.'));
-			resource.ContentId = (string)image["cid"];
-			view.LinkedResources.Add(resource);
+			html = html.Replace("\"" + image["cid"] + "\"", "\"cid:" + image["cid"] + "\"");
+			string type = "image/" + Path.GetExtension((string)image["filename"]).TrimStart('.');
+			Attachment inline = new Attachment(new MemoryStream((byte[])image["data"]), (string)image["filename"], type);
+			inline.ContentId = (string)image["cid"];
+			inline.ContentDisposition.Inline = true;
+			message.Attachments.Add(inline);
 		}
-		message.AlternateViews.Add(view);
+		message.Body = html;
+		message.IsBodyHtml = true;
+		message.BodyEncoding = new UTF8Encoding(false);
 		foreach (Hashtable file in attachments)
 			message.Attachments.Add(new Attachment(new MemoryStream((byte[])file["data"]), (string)file["filename"]));
 
