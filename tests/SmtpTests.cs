@@ -20,7 +20,7 @@ namespace PeerMark.Tests
 	{
 		const string Unlicensed = "This email is sent through an unlicensed copy of MeldaBex Smtp.";
 
-		sealed class Aiosmtpd : IDisposable
+		internal sealed class Aiosmtpd : IDisposable
 		{
 			readonly Process process;
 			readonly StringBuilder output = new StringBuilder(), log = new StringBuilder();
@@ -51,7 +51,7 @@ namespace PeerMark.Tests
 				return parts;
 			}
 
-			public void Dispose() { process.Kill(); process.WaitForExit(5000); }
+			public void Dispose() { if (!process.HasExited) process.Kill(); process.WaitForExit(5000); }
 		}
 
 		/// <summary>Greets one client, then answers each line it sends with answer(line) (null closes).</summary>
@@ -89,7 +89,7 @@ namespace PeerMark.Tests
 			}
 		}
 
-		static int FreePort()
+		internal static int FreePort()
 		{
 			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
 			probe.Start();
@@ -98,7 +98,7 @@ namespace PeerMark.Tests
 			return port;
 		}
 
-		static bool Wait(Func<bool> done)
+		internal static bool Wait(Func<bool> done)
 		{
 			Stopwatch watch = Stopwatch.StartNew();
 			while (!done())
