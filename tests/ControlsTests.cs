@@ -45,7 +45,7 @@ namespace PeerMark.Tests
 			Model model = TestEnv.NewModel();
 			Doc a = AddDoc(model.Connection, "http://a/", 2, 3, DateTime.Now.AddDays(-9), "work");
 			Doc b = AddDoc(model.Connection, "http://b/", 0, 1, DateTime.Now);
-			b.Note = "A note long enough to wrap over more than one line in the note column of the detail row.";
+			b.Note = string.Concat(Enumerable.Repeat("A note long enough to wrap over more than one line in the detail row. ", 3));
 			model.Connection.beginTransaction();
 			DocPeerBase.Update(model.Connection, b);
 			DocPeerBase.UpdateImage(model.Connection, b.Id, new Bitmap(300, 60));
