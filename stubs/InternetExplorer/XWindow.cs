@@ -5,7 +5,7 @@ using System;
 using System.Runtime.InteropServices;
 
 namespace SHDocVw {
-	static class XWindow {
+	public static class XWindow {
 		[StructLayout(LayoutKind.Sequential)]
 		struct XClassHint {
 			public string res_name;
@@ -23,7 +23,7 @@ namespace SHDocVw {
 		[DllImport("libX11")]
 		static extern int XFree(IntPtr data);
 
-		internal static void SetClass(IntPtr window, string name) {
+		public static void SetClass(IntPtr window, string name) {
 			IntPtr display = XOpenDisplay(IntPtr.Zero);
 			if (display == IntPtr.Zero) return;
 			XClassHint hint = new XClassHint();
