@@ -60,7 +60,8 @@ namespace PeerMark.Tests
 
 		/// <summary>
 		/// Runs act while a timer answers the modal windows it opens: message boxes are closed,
-		/// file dialogs get file and are accepted, or are cancelled. Gives the titles seen.
+		/// file dialogs get file and are accepted, or are cancelled, other dialogs are left by their
+		/// cancel button (Esc). Gives the titles seen.
 		/// </summary>
 		internal static List<string> Answering(Action act, string file = null)
 		{
@@ -80,6 +81,7 @@ namespace PeerMark.Tests
 						name.Text = file ?? "";
 						f.Controls.OfType<Button>().First(b => file == null ? b.Text == "Cancel" : b.Text == "Save" || b.Text == "Open").PerformClick();
 					}
+					else if (f.CancelButton != null) f.CancelButton.PerformClick();
 				}
 			};
 			timer.Start();
