@@ -521,7 +521,9 @@ namespace CustomControls
 		{
 			// ValueChanged is raised only when the text actually changed; the editor is hidden
 			// either way, afterwards, since hiding it may redraw the rows beneath, which resets
-			// text and index.
+			// text and index. Mono's form validates every child when it closes, hidden editors
+			// too, whose text is stale: they change nothing.
+			if (!this.textEditor.Visible) return;
 			if (!text.Equals(this.textEditor.Text))
 			{
 				this.text = this.textEditor.Text;
