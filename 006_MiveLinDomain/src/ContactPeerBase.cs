@@ -21,6 +21,17 @@ namespace MiveLinDomain
 				obj.Id, obj.DisplayName, obj.Email, ConvertTool.toString(obj.LastSent));
 		}
 
+		public static void Update(Connection connection, Contact obj)
+		{
+			if(connection.TransactionCount == 0)
+			{
+				throw new Exception("ContactPeerBase.Update called outside transaction");
+			}
+			new ResultTrap(connection.Database).execute(
+				"update pc_Contact set displayName=?, email=?, lastSent=? where id=?",
+				obj.DisplayName, obj.Email, ConvertTool.toString(obj.LastSent), obj.Id);
+		}
+
 		/// <summary>
 		/// The where text is appended as given; its ? parameters take the values.
 		/// </summary>
