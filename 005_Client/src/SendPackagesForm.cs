@@ -3,6 +3,7 @@ using System.Collections;
 using System.Threading;
 using System.Windows.Forms;
 
+using Util;                                         // PathTool
 using CustomControls;                               // BusyForm
 using MiveLinDomain;
 using static MiveLinDomain.Delivery;
@@ -189,31 +190,36 @@ namespace Client
 		}
 
 		/// <summary>
-		/// A send still running when the server's timeout is up is aborted, which the waiter
-		/// reports as its error.
+		/// The send runs on a connection of its own, as the other waiting threads do, since the
+		/// window keeps reading its own while it paints. A send still running when the server's
+		/// timeout is up is aborted, which the waiter reports as its error.
 		/// </summary>
 		private void sendButton_Click(object sender, System.EventArgs e)
 		{
-			EmailServer emailServer = new EmailServer(model);
+			Model sendModel = new Model(PathTool.GetPath("mivelin.schemafile", "clientSchema.sql"), PathTool.GetPath("mivelin.databasefile", "mivelin.db"));
+			EmailServer emailServer = new EmailServer(sendModel);
 			if(!emailServer.Configured)
 			{
+				sendModel.Dispose();
 				MessageBox.Show(this, "Enter your name and email address, and your email server, under Options first.", "Send Packages", MessageBoxButtons.OK, MessageBoxIcon.Information);
 				return;
 			}
 			IList recipients = Recipients();
 			EmailStyle style = (EmailStyle)styleComboBox.SelectedItem;
 			EmailServerWaiter waiter = new EmailServerWaiter(emailServer, subjectText.Text, messageText.Text, packages, recipients, style);
+			int timeout = emailServer.ServerTimeout;
 			Thread thread = new Thread(new ThreadStart(waiter.SendPackages));
 			thread.IsBackground = true;
 			thread.Start();
 			BusyForm busyForm = new BusyForm("Sending packages by email.");
-			busyForm.Monitor(thread, emailServer.ServerTimeout);
+			busyForm.Monitor(thread, timeout);
 			busyForm.Dispose();
 			if(thread.IsAlive)
 			{
 				thread.Abort();
 				thread.Join();
 			}
+			sendModel.Dispose();
 			if(waiter.ErrorMessage != null)
 			{
 				MessageBox.Show(this, waiter.ErrorMessage, "Email Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
