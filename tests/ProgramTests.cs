@@ -308,11 +308,15 @@ namespace PeerMark.Tests
 					box.SetContent("database-change:none", TimeSpan.FromSeconds(5));
 					Until(() => Rows(form).Length == 2);
 				}
-				Assert.Equal(new[] { "Bookmark Import" }, Answering(() =>
+				// The watcher shows its message on its own thread: it is answered before the window closes.
+				MainForm.Main(new[] { file });
+				bool shown = false;
+				Until(() =>
 				{
-					MainForm.Main(new[] { file });
-					Until(() => Rows(form).Contains("Imported"));
-				}));
+					Form message = Application.OpenForms.Cast<Form>().ToArray().FirstOrDefault(f => f.Text == "Bookmark Import" && f.Visible);
+					if (message != null) { shown = true; message.Close(); }
+					return shown && message == null && Rows(form).Contains("Imported");
+				});
 			});
 		}
 
