@@ -43,13 +43,19 @@ namespace ThreadMessaging
 		{
 			get
 			{
-				while (!File.Exists(ready))
-					Thread.Sleep(poll);
+				// Renaming "ready" is atomic, so of several readers waiting on one box only one takes
+				// the message; the others go on waiting, as on the original's semaphore.
+				string taken = ready + "." + Guid.NewGuid().ToString("N");
+				while (true)
+				{
+					try { File.Move(ready, taken); break; }
+					catch (IOException) { Thread.Sleep(poll); }
+				}
 				object content;
 				using (FileStream stream = File.OpenRead(message))
 					content = new BinaryFormatter().Deserialize(stream);
-				File.Delete(ready);
 				File.Delete(message);
+				File.Delete(taken);
 				return content;
 			}
 		}
