@@ -1,6 +1,9 @@
 using System;
 using System.Diagnostics;
 using System.Threading;
+using System.Windows.Forms;
+using Client;
+using MiveLinDomain;
 using CustomControls;
 using ThreadMessaging;
 using Xunit;
@@ -34,31 +37,23 @@ namespace PeerMark.Tests
 		[Fact]
 		public void DatabaseChangeReachesOtherPeerMarkWindowButNotOwn()
 		{
-			using (PeerWindow own = new PeerWindow())
 			using (PeerWindow other = new PeerWindow())
+			using (Form own = new Form { Text = "Peer>Mark" })
 			{
-				// Controller.SignalDatabaseChange (005_Client/src/Controller.cs) run by the window "own".
-				string myMailBoxName = own.Handle;
-				EnumWindows enumWindows = new EnumWindows();
-				enumWindows.GetWindows();
-				foreach (EnumWindowsItem item in enumWindows.Items) {
-					if (item.Text != null && item.Text.Length > 0) {
-						if (item.ClassName.Equals("IEFrame") || item.Text.Equals("Peer>Mark") || item.Text.StartsWith("Peer>Mark (Free")) {
-							if (!(item.Handle.ToString()).Equals(myMailBoxName)) {
-								string messageHandle = item.Handle.ToString();
-								ProcessMailBox messageBox = new ProcessMailBox(messageHandle, 1024);
-								messageBox.SetContent("database-change:none", new TimeSpan(0, 0, 1));
-								messageBox.Dispose();
-							}
-						}
-					}
-				}
+				Model model = TestEnv.NewModel();
+				UriList list = new UriList { Model = model };
+				own.Controls.Add(list);
+				own.Show();
+				Application.DoEvents();
+				Controller controller = new Controller(model, list, new PackageListView(), new BookmarkPanel(model), new PackagePanel(), own.Handle);
+				DatabaseTests.AddDoc(model.Connection, "http://new/", 1, 1, DateTime.Now);
 
+				controller.SignalDatabaseChange();
 				Assert.Equal("database-change:none", other.ReadLine());
-				// Had "own" been sent the change, it would read it before this later message.
-				using (ProcessMailBox box = new ProcessMailBox(own.Handle, 1024))
-					Assert.True(box.SetContent("probe:", TimeSpan.FromSeconds(5)));
-				Assert.Equal("probe:", own.ReadLine());
+				// Had its own window been told too, its mailbox watcher would have reloaded the list.
+				for (int i = 0; i < 20; i++) { Thread.Sleep(50); Application.DoEvents(); }
+				Assert.Empty(list.Items);
+				controller.Dispose();
 			}
 		}
 
