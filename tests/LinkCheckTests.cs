@@ -105,10 +105,7 @@ namespace PeerMark.Tests
 		public void PageNotThereIsNotFoundAndKeepsItsDescription()
 		{
 			Connection c = TestEnv.NewModel().Connection;
-			TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
-			probe.Start();
-			string nobody = "http://127.0.0.1:" + ((IPEndPoint)probe.LocalEndpoint).Port + "/";
-			probe.Stop();
+			string nobody = "http://127.0.0.1:" + SmtpTests.FreePort() + "/";
 			using (PageServer server = new PageServer())
 			{
 				Doc[] docs = { Add(c, server.Url("missing")), Add(c, nobody) };
