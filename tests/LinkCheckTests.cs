@@ -119,6 +119,18 @@ namespace PeerMark.Tests
 		}
 
 		[Fact]
+		public void PageThatNeverAnswersIsTimedOut()
+		{
+			Connection c = TestEnv.NewModel().Connection;
+			using (PageServer server = new PageServer())
+			{
+				Doc slow = Add(c, server.Url("slow"));
+				Run(c, new[] { slow }).Dispose();
+				Assert.Equal(Doc.STATUS_TIMED_OUT, DocPeerBase.Load(c, slow.Id).Status);
+			}
+		}
+
+		[Fact]
 		public void FinishLaterStopsEveryThreadAndKeepsWhatWasChecked()
 		{
 			Connection c = TestEnv.NewModel().Connection;

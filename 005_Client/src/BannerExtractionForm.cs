@@ -243,7 +243,7 @@ namespace Client
 							}
 							if (b)
 							{
-								message.status = Doc.STATUS_OK;
+								message.status = Doc.STATUS_TIMED_OUT;
 							}
 							else
 							{
