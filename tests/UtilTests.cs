@@ -4,6 +4,7 @@ using System.Drawing;
 using System.Drawing.Imaging;
 using System.IO;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Xml;
 using Microsoft.Win32;
 using MiveLinDomain;
@@ -74,28 +75,36 @@ namespace PeerMark.Tests
 			PropertyPeer.SetString(c, "history.days", "9");
 			DateTime sent = new DateTime(2021, 3, 4, 5, 6, 7);
 			AddDelivery(c, p.Id, ann.Id, sent);
+			c.beginTransaction();
+			PackageListPeer.AppendDocToPackage(c, p, AddDoc(c, "http://b.org/", 1, 1, DateTime.Now));
+			c.commit();
 			StringWriter xml = new StringWriter();
 			new Exporter(a).ExportAll(xml);
 
-			string icons = NewFolder("package.images.user");
-			Model b = TestEnv.NewModel();
-			c = b.Connection;
-			AddPackage(c, "shifts the ids");
-			new Importer(b).Import(new StringReader(xml.ToString()));
+			// The file as the Exporter indents it, and with no whitespace between elements.
+			foreach (string file in new[] { xml.ToString(), Regex.Replace(xml.ToString(), @">\s+<", "><") })
+			{
+				string icons = NewFolder("package.images.user");
+				Model b = TestEnv.NewModel();
+				c = b.Connection;
+				AddPackage(c, "shifts the ids");
+				new Importer(b).Import(new StringReader(file));
 
-			Doc d = DocPeer.LoadByUri(c, "http://a.org/");
-			Assert.Equal(new object[] { "n http://a.org/", 3, 2.0, "OK", "work", "a note", "a description", new DateTime(2020, 1, 2, 3, 4, 5), "page words" },
-				new object[] { d.Name, d.Rank, d.TimesUsed, d.Status, d.Tag, d.Note, d.Description, d.LastUsed, DocPeerBase.LoadSearch(c, d.Id).Trim() });
-			Assert.Equal(3, DocPeerBase.LoadImage(c, d.Id).Width);
-			Package q = PackagePeer.LoadByName(c, "p");
-			Assert.NotEqual(p.Id, q.Id);
-			Assert.Equal(new object[] { "mine.png", "notes of p", d.Id }, new object[] { q.Icon, q.Notes, ((Doc)PackageListPeer.GetDocsByPackage(c, q)[0]).Id });
-			Assert.Equal(64, new Bitmap(Path.Combine(icons, "mine.png")).Width);
-			Assert.Equal(9, PropertyPeer.GetInteger(c, "history.days", 0));
-			Contact ann2 = ContactPeer.LoadByDisplayName(c, "Ann");
-			Delivery del = DeliveryPeer.LoadByTime(c, sent);
-			Assert.Equal(new object[] { "ann@example.org", new DateTime(2020, 2, 2), q.Id, ann2.Id, "s", "m", "ALL" },
-				new object[] { ann2.Email, ann2.LastSent, del.Package, del.Contact, del.Subject, del.Message, del.Style });
+				Doc d = DocPeer.LoadByUri(c, "http://a.org/");
+				Assert.Equal(new object[] { "n http://a.org/", 3, 2.0, "OK", "work", "a note", "a description", new DateTime(2020, 1, 2, 3, 4, 5), "page words" },
+					new object[] { d.Name, d.Rank, d.TimesUsed, d.Status, d.Tag, d.Note, d.Description, d.LastUsed, DocPeerBase.LoadSearch(c, d.Id).Trim() });
+				Assert.Equal(3, DocPeerBase.LoadImage(c, d.Id).Width);
+				Package q = PackagePeer.LoadByName(c, "p");
+				Assert.NotEqual(p.Id, q.Id);
+				Assert.Equal(new object[] { "mine.png", "notes of p", d.Id }, new object[] { q.Icon, q.Notes, ((Doc)PackageListPeer.GetDocsByPackage(c, q)[0]).Id });
+				Assert.Equal(64, new Bitmap(Path.Combine(icons, "mine.png")).Width);
+				Assert.Equal(9, PropertyPeer.GetInteger(c, "history.days", 0));
+				Contact ann2 = ContactPeer.LoadByDisplayName(c, "Ann");
+				Delivery del = DeliveryPeer.LoadByTime(c, sent);
+				Assert.Equal(new object[] { "ann@example.org", new DateTime(2020, 2, 2), q.Id, ann2.Id, "s", "m", "ALL" },
+					new object[] { ann2.Email, ann2.LastSent, del.Package, del.Contact, del.Subject, del.Message, del.Style });
+				Assert.Equal(2, PackageListPeer.GetCountByPackage(c, q));
+			}
 		}
 
 		[Fact]

@@ -98,10 +98,9 @@ namespace Util
 			if(!rdr.IsEmptyElement)
 			{
 				bool fIsDone = false;
-				// The Read call runs before the done flag is checked, so one extra node past the
-				// end tag is consumed. Callers loop on their own end tag, so this is harmless as
-				// long as that node is not an element they need.
-				while(rdr.Read() && !fIsDone)
+				// The done flag is checked before Read, so the reader stops on the end tag and the
+				// caller's loop sees the node after it.
+				while(!fIsDone && rdr.Read())
 				{
 					switch(rdr.NodeType)
 					{
@@ -150,7 +149,7 @@ namespace Util
 			if(!rdr.IsEmptyElement)
 			{
 				bool fIsDone = false;
-				while(rdr.Read() && !fIsDone)
+				while(!fIsDone && rdr.Read())
 				{
 					switch(rdr.NodeType)
 					{
@@ -250,7 +249,7 @@ namespace Util
 			if(!rdr.IsEmptyElement)
 			{
 				bool fIsDone = false;
-				while(rdr.Read() && !fIsDone)
+				while(!fIsDone && rdr.Read())
 				{
 					switch(rdr.NodeType)
 					{
@@ -332,7 +331,7 @@ namespace Util
 			if(!rdr.IsEmptyElement)
 			{
 				bool fIsDone = false;
-				while(rdr.Read() && !fIsDone)
+				while(!fIsDone && rdr.Read())
 				{
 					XmlNodeType nodeType = rdr.NodeType;
 
@@ -379,7 +378,7 @@ namespace Util
 			if(!rdr.IsEmptyElement)
 			{
 				bool fIsDone = false;
-				while(rdr.Read() && !fIsDone)
+				while(!fIsDone && rdr.Read())
 				{
 					XmlNodeType nodeType = rdr.NodeType;
 
@@ -467,7 +466,7 @@ namespace Util
 			if(!rdr.IsEmptyElement)
 			{
 				bool fIsDone = false;
-				while(rdr.Read() && !fIsDone)
+				while(!fIsDone && rdr.Read())
 				{
 					XmlNodeType nodeType = rdr.NodeType;
 
