@@ -254,6 +254,14 @@ namespace PeerMark.Tests
 				PackageListView packages = Find<PackageListView>(form, "packageListView");
 				Menu(form, "New Package");
 				Assert.Equal("New Package (0)", packages.Items[0].Text);
+				// A label cleared and left with Enter, as Mono's edit box hands it on: the name stays.
+				packages.Items[0].BeginEdit();
+				object items = typeof(ListView).GetField("item_control", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(packages);
+				TextBox label = (TextBox)items.GetType().GetField("edit_text_box", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(items);
+				label.Text = "\n";
+				On(label, "OnKeyDown", new KeyEventArgs(Keys.Enter));
+				Assert.Equal("New Package (0)", packages.Items[0].Text);
+				Assert.NotNull(PackagePeer.LoadByName(Data.Connection, "New Package"));
 				On(packages, "OnAfterLabelEdit", new LabelEditEventArgs(0, "Trips"));
 				Package package = PackagePeer.LoadByName(Data.Connection, "Trips");
 				packages.Items[0].Selected = true;

@@ -195,10 +195,13 @@ namespace CustomControls
 		/// </summary>
 		protected override void OnAfterLabelEdit(LabelEditEventArgs args)
 		{
-			// A null or empty label means the edit was cancelled or blank, so the name is left
-			// unchanged.
-			if (args.Item<0 || args.Item>=Items.Count || args.Label==null || args.Label.Equals(""))
+			// A null label, or one blank once trimmed (Mono hands on the Enter as a newline), means
+			// the edit was cancelled or blank, so the name and the label are left unchanged.
+			if (args.Item<0 || args.Item>=Items.Count || args.Label==null || args.Label.Trim().Equals(""))
+			{
+				args.CancelEdit = true;
 				return;
+			}
 		    
 			// remove the count
 		    string newlabel = Regex.Replace(args.Label,@"\s*\(\d+\)\s*$","").Trim();
