@@ -223,21 +223,40 @@ namespace PeerMark.Tests
 		}
 
 		[Fact]
+		public void DisplayModesShowRowsOfTheirOwnHeightAtOnce()
+		{
+			Bookmark("Alpha", "http://a/", 1);
+			Run(form =>
+			{
+				UriList list = Find<UriList>(form, "uriList");
+				Assert.Equal(new[] { 40, 20, 40 }, new[] { "Detail", "Plain", "Banner" }.Select(mode => { Menu(form, mode); return list.GetItemRectangle(0).Height; }));
+			});
+		}
+
+		[Fact]
 		public void EditsInListAndPanelAreSavedAndOtherWindowsTold()
 		{
-			Doc doc = Bookmark("Old name", "http://a/", 2);
+			Doc doc = Bookmark("Old name", "http://a/", 2), zulu = Bookmark("Zulu", "http://z/", 2);
 			using (PeerWindow other = new PeerWindow())
 				Run(form =>
 				{
 					UriList list = Find<UriList>(form, "uriList");
-					Point p = list.GetItemRectangle(0).Location + new Size(100, 5);
-					Click(list, p, MouseButtons.Right);
-					list.ContextMenu.MenuItems[0].PerformClick();
-					TextBox editor = list.Controls.OfType<TextBox>().Single(c => c.Visible);
-					editor.Text = "New name";
-					On(editor, "OnKeyPress", new KeyPressEventArgs('\r'));
-					Assert.Equal("New name", DocPeerBase.Load(Data.Connection, doc.Id).Name);
-					Assert.Equal("database-change:none", other.ReadLine());
+					// The first row's name, then in Detail its note, edited while every row is drawn again.
+					foreach (string mode in new[] { "Plain", "Detail" })
+					{
+						Menu(form, mode);
+						Rectangle row = list.GetItemRectangle(0);
+						Click(list, mode == "Plain" ? row.Location + new Size(100, 5) : new Point(row.Right - 20, row.Y + 10), MouseButtons.Right);
+						list.ContextMenu.MenuItems[0].PerformClick();
+						list.Invalidate();
+						list.Update();
+						TextBox editor = list.Controls.OfType<TextBox>().Single(c => c.Visible);
+						editor.Text = "New " + mode;
+						On(editor, "OnKeyPress", new KeyPressEventArgs('\r'));
+						Assert.Equal("database-change:none", other.ReadLine());
+					}
+					Doc edited = DocPeerBase.Load(Data.Connection, doc.Id), unchanged = DocPeerBase.Load(Data.Connection, zulu.Id);
+					Assert.Equal(new[] { "New Plain", "New Detail", "Zulu", "" }, new[] { edited.Name, edited.Note, unchanged.Name, unchanged.Note });
 					Select(list, 0);
 					Type(Find<TextBox>(Find<BookmarkPanel>(form, "bookmarkPanel"), "notesText"), "A note");
 					Assert.Equal("A note", DocPeerBase.Load(Data.Connection, doc.Id).Note);

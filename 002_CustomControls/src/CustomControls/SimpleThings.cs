@@ -451,6 +451,9 @@ namespace CustomControls
 		protected System.Drawing.Font font;
 		protected System.Drawing.Brush brush;
 		protected String text;
+		// The row and text that the editor was opened on; drawing any row resets index and text.
+		protected int editIndex;
+		protected String editText;
 		protected double u;
 		protected double v;
 
@@ -506,12 +509,12 @@ namespace CustomControls
 		{
 			if (e.KeyChar == '\r')
 			{
-				if (!text.Equals(this.textEditor.Text))
+				if (!editText.Equals(this.textEditor.Text))
 				{
-					this.text = this.textEditor.Text;
+					this.text = this.editText = this.textEditor.Text;
 					if (this.ValueChanged != null)
 					{
-						this.ValueChanged(this, new ValueChangedEventArgs(index));
+						this.ValueChanged(this, new ValueChangedEventArgs(editIndex));
 					}
 				}
 			}
@@ -524,12 +527,12 @@ namespace CustomControls
 			// text and index. Mono's form validates every child when it closes, hidden editors
 			// too, whose text is stale: they change nothing.
 			if (!this.textEditor.Visible) return;
-			if (!text.Equals(this.textEditor.Text))
+			if (!editText.Equals(this.textEditor.Text))
 			{
 				this.text = this.textEditor.Text;
 				if (this.ValueChanged != null)
 				{
-					this.ValueChanged(this, new ValueChangedEventArgs(index));
+					this.ValueChanged(this, new ValueChangedEventArgs(editIndex));
 				}
 			}
 			this.textEditor.Hide();
@@ -598,7 +601,8 @@ namespace CustomControls
 		{
 			if (bounds.Contains(loc.X, loc.Y))
 			{
-				textEditor.Text = text;
+				textEditor.Text = editText = text;
+				editIndex = index;
 				textEditor.Bounds = bounds;
 				textEditor.Show();
 				// The cell is painted white under the editor so the drawn text does not show

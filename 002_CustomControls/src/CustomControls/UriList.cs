@@ -355,6 +355,9 @@ namespace CustomControls
 				// from here.
 				this.thing.ValueChanged += new ValueChangedDelegate(thing_ValueChanged);
                 this.thing.HyperlinkClicked += new HyperlinkDelegate(thing_HyperlinkClicked);
+				// Mono's ListBox keeps each item's measured height until its own Refresh, so the
+				// rows are measured again by the new thing.
+				this.Refresh();
 			}
 		}
 
