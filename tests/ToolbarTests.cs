@@ -57,7 +57,6 @@ namespace PeerMark.Tests
 			frame.Dispose();
 			server.Stop();
 			SetPath("mivelin.databasefile", null);
-			SetPath("helpfile", null);
 		}
 
 		void Serve()
@@ -244,16 +243,20 @@ namespace PeerMark.Tests
 		[Fact]
 		public void HelpRegisterAndAboutOpen()
 		{
-			string help = TestEnv.TempFile("help_mark.chm");
-			SetPath("helpfile", help);
-			// Mono's help viewer is the program this names, here one that makes the file it is given
-			Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", "/usr/bin/touch");
+			// Mono's help viewer is the program this names, here one that records the file it is given and its pages
+			string viewer = TestEnv.TempFile("viewer"), seen = viewer + ".seen";
+			File.WriteAllText(viewer, "#!/bin/sh\n{ echo \"$1\"; chmls -n -p list \"$1\"; } > " + seen + ".new; mv " + seen + ".new " + seen + "\n");
+			Process.Start("chmod", "+x " + viewer).WaitForExit();
+			Environment.SetEnvironmentVariable("MONO_HELP_VIEWER", viewer);
 			Assert.Equal(new[] { "Peer>Mark Registration", "About Peer>Mark" }, Ui.Answering(() => {
 				Field<MenuItem>("helpMenuItem").PerformClick();
 				Field<MenuItem>("registerMenuItem").PerformClick();
 				Field<MenuItem>("aboutMenuItem").PerformClick();
 			}));
-			Assert.True(Until(() => File.Exists(help)));
+			Assert.True(Until(() => File.Exists(seen)));
+			string[] lines = File.ReadAllLines(seen);
+			Assert.Equal(Path.Combine("LanneNo", "MiveLin", "help_mark.chm"), lines[0]);
+			Assert.Subset(new HashSet<string>(lines), new HashSet<string> { "/EditingBookmarks.html", "/CreatingPackages.html", "/EmailConfiguration.html" });
 		}
 
 		[Fact]
