@@ -368,6 +368,10 @@ namespace PeerMark.Tests
 				Menu(form, "Check Links");
 				Assert.Equal("A page about checks", DocPeerBase.Load(Data.Connection, doc.Id).Description);
 				Assert.Equal("A page about checks", Find<TextBox>(form, "descriptionText").Text);
+				// The page as its pane shows it: 200 wide and as high as the pane (120, up to 960 wide) is to its width
+				Image banner = DocPeerBase.LoadImage(Data.Connection, doc.Id);
+				Assert.Equal(200, banner.Width);
+				Assert.InRange(banner.Height, 25, 40);
 			});
 			server.Stop();
 		}

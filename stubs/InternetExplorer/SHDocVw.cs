@@ -209,6 +209,8 @@ namespace SHDocVw {
 				Raise(delegate { uiHandler.GetHostInfo(ref info); });
 				view.ScrollBars = (info.dwFlags & (uint)MsHtmHstInterop.DOCHOSTUIFLAG.DOCHOSTUIFLAG_SCROLL_NO) != 0 ? ScrollBars.None : ScrollBars.Vertical;
 				view.BorderStyle = (info.dwFlags & (uint)MsHtmHstInterop.DOCHOSTUIFLAG.DOCHOSTUIFLAG_NO3DBORDER) != 0 ? BorderStyle.None : BorderStyle.Fixed3D;
+				// Mono makes the view anew for its new border, one line high: it is laid out again to fill the browser
+				PerformLayout();
 			}
 			view.Text = doc.Text;
 			readyState = tagREADYSTATE.READYSTATE_COMPLETE;

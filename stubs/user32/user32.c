@@ -2,9 +2,10 @@
  * EnumWindowsItem, GraphicsUtil), over Xlib on the display named by DISPLAY.
  *
  * A window's handle is the id Mono's X11 backend gives Form.Handle: the client window inside the
- * top-level window that carries the title. Text, class, showing and closing belong to that
- * top-level window, here called the frame of the handle: the first of the handle and its
- * ancestors that a window manager manages (WM_STATE) or that is a child of the root. */
+ * top-level window that carries the title. Text, showing and closing (and the class, when the
+ * window has none of its own) belong to that top-level window, here called the frame of the
+ * handle: the first of the handle and its ancestors that a window manager manages (WM_STATE)
+ * or that is a child of the root. */
 #include <X11/Xlib.h>
 #include <X11/Xutil.h>
 #include <pthread.h>
@@ -208,14 +209,15 @@ int GetWindowText(Window hWnd, char *buf, int max)
 	return end(length);
 }
 
-/* The frame's WM_CLASS class part. */
+/* The WM_CLASS class part of the window, or of its frame when the window has none. */
 int GetClassName(Window hWnd, char *buf, int max)
 {
 	XClassHint hint = { NULL, NULL };
 	int length;
 	if (!begin())
 		return copy_out(NULL, buf, max);
-	XGetClassHint(display, frame_of(hWnd), &hint);
+	if (!XGetClassHint(display, hWnd, &hint))
+		XGetClassHint(display, frame_of(hWnd), &hint);
 	length = copy_out(hint.res_class, buf, max);
 	if (hint.res_name)
 		XFree(hint.res_name);
