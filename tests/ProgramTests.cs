@@ -325,24 +325,21 @@ namespace PeerMark.Tests
 		{
 			string page = TestEnv.TempFile("page.html");
 			File.WriteAllText(page, "<html><head><title>A page</title></head><body>Hello</body></html>");
-			string url = new Uri(page).AbsoluteUri;
-			Bookmark("Page", url, 2);
+			string other = Path.Combine(Path.GetDirectoryName(page), "other.html");
+			File.WriteAllText(other, "<html><head><title>Another page</title></head><body>Hi</body></html>");
+			Bookmark("Page", new Uri(page).AbsoluteUri, 2);
+			Bookmark("Second", new Uri(other).AbsoluteUri, 2);
 			Run(form =>
 			{
 				UriList list = Find<UriList>(form, "uriList");
-				Point p = list.GetItemRectangle(0).Location + new Size(100, 5);
-				Click(list, p, MouseButtons.Left, 2);
+				Click(list, list.GetItemRectangle(0).Location + new Size(100, 5), MouseButtons.Left, 2);
 				Func<EnumWindowsItem> frame = () => { EnumWindows w = new EnumWindows(); w.GetWindows(); return w.Items.Cast<EnumWindowsItem>().FirstOrDefault(i => i.ClassName == "IEFrame" && i.Visible); };
 				Until(() => frame() != null && frame().Text == "A page");
-				EnumWindowsItem browser = frame();
-				using (ProcessMailBox box = new ProcessMailBox(browser.Handle.ToString(), 1024))
-				{
-					Click(list, p, MouseButtons.Left, 2);
-					Task<object> message = Task.Run(() => box.Content);
-					Assert.True(message.Wait(10000));
-					Assert.Equal("navigate:" + url, message.Result);
-				}
-				Application.OpenForms.Cast<Form>().Single(f => f.Text == "A page").Close();
+				IntPtr browser = frame().Handle;
+				// The frame's toolbar takes the navigate message: the same window goes to the next link
+				Click(list, list.GetItemRectangle(1).Location + new Size(100, 5), MouseButtons.Left, 2);
+				Until(() => new EnumWindowsItem(browser).Text == "Another page");
+				Application.OpenForms.Cast<Form>().Single(f => f.Text == "Another page").Close();
 			});
 		}
 

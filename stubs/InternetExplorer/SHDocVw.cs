@@ -1,7 +1,7 @@
 // Stand-in for Internet Explorer's SHDocVw interop assembly (the browser host): WebBrowserClass is a plain
 // browser control that loads http, https and file pages on a background thread, shows the text of the page,
 // and raises its events on the control's UI thread; InternetExplorerClass opens a frame window of X class
-// IEFrame holding one.
+// IEFrame holding one, with the installed toolbar (BookmarkToolbar.dll) on top when it is there.
 using System;
 using System.Collections;
 using System.Drawing;
@@ -259,6 +259,16 @@ namespace SHDocVw {
 			browser.Dock = DockStyle.Fill;
 			browser.TitleChange += delegate (string Text) { frame.Text = Text; };
 			frame.Controls.Add(browser);
+			// As IE shows its registered bands: the installed toolbar, BookmarkToolbar.dll beside the program
+			// (found by name, since the toolbar's base library refers to this one), closed with the frame
+			Type band = Type.GetType("Toolbar.ToolbarControl, BookmarkToolbar");
+			if (band != null) {
+				Control toolbar = (Control)Activator.CreateInstance(band);
+				band.GetProperty("Explorer").SetValue(toolbar, browser);
+				toolbar.Dock = DockStyle.Top;
+				frame.Controls.Add(toolbar);
+				frame.FormClosing += delegate { band.GetMethod("CloseDW").Invoke(toolbar, new object[] { 0u }); };
+			}
 		}
 
 		public void Navigate(string URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers) {
