@@ -473,8 +473,13 @@ namespace PeerMark.Tests
 					finally { SetFirstRun(null); }
 
 					panel = Page(Find<ImportFavoritesOptionsPanel>(f, "favoritesPanel"));
-					Assert.Contains("", Answering(() => Find<Button>(panel, "importButton").PerformClick()));
-					Assert.Equal(2, Rows(form).Length);
+					string favorites = Path.Combine(Environment.GetEnvironmentVariable("HOME"), "Favorites");
+					Directory.CreateDirectory(Path.Combine(favorites, "Travel"));
+					File.WriteAllText(Path.Combine(favorites, "News.url"), "[InternetShortcut]\r\nURL=http://news/\r\n");
+					File.WriteAllText(Path.Combine(favorites, "Travel", "Maps.url"), "[InternetShortcut]\r\nURL=http://maps/\r\n");
+					Assert.Empty(Answering(() => Find<Button>(panel, "importButton").PerformClick()));
+					Assert.Equal(new[] { "Kept", "Maps", "News", "Restored" }, Rows(form));
+					Assert.Equal(new[] { "Favorites", "Travel" }, new[] { "http://news/", "http://maps/" }.Select(u => DocPeer.LoadByUri(Data.Connection, u).Tag));
 					f.Close();
 				});
 			});

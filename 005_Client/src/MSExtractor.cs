@@ -103,7 +103,10 @@ namespace Client
 			// closed so the output stays well-formed with whatever was written before the error.
 			try 
 			{
-				System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.Favorites));
+				string favorites = Environment.GetFolderPath(Environment.SpecialFolder.Favorites);
+				// Where the platform names no favorites folder (Mono), Internet Explorer's is Favorites in the
+				// user's profile folder.
+				System.IO.DirectoryInfo dir = new System.IO.DirectoryInfo(favorites.Length > 0 ? favorites : Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.UserProfile), "Favorites"));
 				this.ProcessDirectory(xml, dir);
 			}
 			catch (Exception ex) 
