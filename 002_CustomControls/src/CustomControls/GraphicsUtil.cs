@@ -43,14 +43,17 @@ namespace CustomControls
 		/// </summary>
 		public static Image createMessageIcon(Color background, string message, int width, int height) {
 			Image image = new Bitmap(width, height);
-			Graphics graphics = Graphics.FromImage(image);
-			StringFormat strformat = new StringFormat();
-			strformat.Alignment = StringAlignment.Center;
-			strformat.LineAlignment = StringAlignment.Center;
+			using (Graphics graphics = Graphics.FromImage(image))
+			using (StringFormat strformat = new StringFormat())
+			using (SolidBrush backgroundBrush = new SolidBrush(background))
+			using (Font font = new Font("Arial", 9))
+			using (SolidBrush textBrush = new SolidBrush(Color.FromArgb(40, 40, 40))) {
+				strformat.Alignment = StringAlignment.Center;
+				strformat.LineAlignment = StringAlignment.Center;
 
-			graphics.FillRectangle(new SolidBrush(background), 0, 0, width, height);
-			graphics.DrawString(message, new Font("Arial", 9), new SolidBrush(
-				Color.FromArgb(40, 40, 40)), width / 2, height / 2, strformat); 
+				graphics.FillRectangle(backgroundBrush, 0, 0, width, height);
+				graphics.DrawString(message, font, textBrush, width / 2, height / 2, strformat); 
+			}
 			return image;
 		}
 
@@ -236,6 +239,7 @@ namespace CustomControls
 				Point fromTopLeft = GetRecencyIconPosition(0, dimension, maxDaysAgo, frameWidth, horizMargin, vertMargin, gridEdgeWidth, spacing);
 				Point toBottomRight = GetRecencyIconPosition(maxDaysAgo, dimension, maxDaysAgo, frameWidth, horizMargin, vertMargin, gridEdgeWidth, spacing);
 				g.DrawLine(timeLinePen, fromTopLeft, toBottomRight);
+				timeLinePen.Dispose();
 			}
 
 			Pen backLine = new Pen(backgroundBrush, 3);
@@ -265,6 +269,15 @@ namespace CustomControls
 			GraphicsPath dayIndicator = GenerateDayIndicator(dimension);
 			Point dayPosition = GetRecencyIconPosition(daysAgo, dimension, maxDaysAgo, frameWidth, horizMargin, vertMargin, gridEdgeWidth, spacing);
 			DrawShape(g, shapeBrush, shapePen, dayIndicator, dayPosition.X, dayPosition.Y);
+
+			framePen.Dispose();
+			backgroundBrush.Dispose();
+			backLine.Dispose();
+			syncLine.Dispose();
+			shapeBrush.Dispose();
+			if (shapePen != null)
+				shapePen.Dispose();
+			dayIndicator.Dispose();
 
 			g.Restore(state);
 		}
@@ -324,6 +337,7 @@ namespace CustomControls
 				Point fromTopLeft = GetMostUsedIconPosition(minScore, dimension, minScore, maxScore, frameWidth, horizMargin, vertMargin,  gridEdgeWidth, spacing);
 				Point toBottomRight = GetMostUsedIconPosition(maxScore, dimension, minScore, maxScore, frameWidth, horizMargin, vertMargin, gridEdgeWidth, spacing);
 				g.DrawLine(gridLinePen, fromTopLeft, toBottomRight);
+				gridLinePen.Dispose();
 			}
 
 			// create pens and brushes we'll need for rendering the day indicator
@@ -336,6 +350,13 @@ namespace CustomControls
 			GraphicsPath dayIndicator = GenerateDayIndicator(dimension);
 			Point dayPosition = GetMostUsedIconPosition(score, dimension, minScore, maxScore, frameWidth, horizMargin, vertMargin, gridEdgeWidth, spacing);
 			DrawShape(g, shapeBrush, shapePen, dayIndicator, dayPosition.X, dayPosition.Y);
+
+			framePen.Dispose();
+			backgroundBrush.Dispose();
+			shapeBrush.Dispose();
+			if (shapePen != null)
+				shapePen.Dispose();
+			dayIndicator.Dispose();
 
 			g.Restore(state);
 		}
@@ -549,12 +570,15 @@ namespace CustomControls
 				// covers its right and bottom edges.
 				Rectangle outerShape = new Rectangle(x + safety / 2 - 1,	y + safety / 2 - 1, w - safety, h - safety);
 				g.DrawRectangle(p, outerShape);
-				g.FillRectangle(new SolidBrush(backgroundColor), trueShape);
+				p.Dispose();
+				using (SolidBrush fill = new SolidBrush(backgroundColor))
+					g.FillRectangle(fill, trueShape);
 
 				StringFormat strformat = new StringFormat();
 				strformat.FormatFlags = StringFormatFlags.LineLimit;
 				strformat.Trimming = StringTrimming.EllipsisWord;
 				g.DrawString(s, f, b, trueShape, strformat);
+				strformat.Dispose();
 			}
 		}
 
@@ -627,7 +651,9 @@ namespace CustomControls
 							int w1 = 200;
 							int h1 = (int) ((((double) image.Size.Height) / ((double) image.Size.Width)) * 200);
 							Image.GetThumbnailImageAbort dummyCallBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
+							Image fullSize = image;
 							image = image.GetThumbnailImage(w1, h1, dummyCallBack, IntPtr.Zero);
+							fullSize.Dispose();
 						}
 						return image;
 					}
@@ -656,6 +682,8 @@ namespace CustomControls
 			GraphicsUtil.BitBlt(dcDest, 0, 0, area.Width, area.Height, dcSrc, area.X, area.Y, 0x00cc0020);
 			gfxSrc.ReleaseHdc(dcSrc);
 			gfxDest.ReleaseHdc(dcDest);
+			gfxSrc.Dispose();
+			gfxDest.Dispose();
 			return image;
 		}
 
