@@ -664,8 +664,10 @@ namespace CustomControls
 				// The banner bands are half the actual row height each, unlike the detail row's
 				// fixed 20 pixel top band.
 				e.Graphics.FillRectangle( backgroundBrush, bounds.X, bounds.Y, bounds.Width, bounds.Height / 2 );
+				backgroundBrush.Dispose();
 				backgroundBrush = GetBackgroundBrush( 1 );
 				e.Graphics.FillRectangle( backgroundBrush, bounds.X, bounds.Y + bounds.Height / 2, bounds.Width, bounds.Height / 2 );
+				backgroundBrush.Dispose();
 
 				Doc doc = parent.LoadDoc( (long) parent.Items[ index ] );
 				if ( doc == null ) return;
@@ -682,7 +684,8 @@ namespace CustomControls
 				image.OnDrawItem(e);
 				// The divider is drawn last so it sits over the backgrounds and children at the
 				// row's top edge.
-				e.Graphics.DrawLine( new Pen( UriList.majorDividerColor ), e.Bounds.Left, e.Bounds.Top, e.Bounds.Right, e.Bounds.Top );
+				using ( Pen dividerPen = new Pen( UriList.majorDividerColor ) )
+					e.Graphics.DrawLine( dividerPen, e.Bounds.Left, e.Bounds.Top, e.Bounds.Right, e.Bounds.Top );
 			}
 		}
 

@@ -160,15 +160,20 @@ namespace CustomControls
 				if (img==null)
 				{
 					img = new Bitmap(32,32);
-					Graphics g = Graphics.FromImage(img);
-					StringFormat format = new StringFormat();
-					format.Alignment = StringAlignment.Center;
-					format.LineAlignment = StringAlignment.Center;
-					g.DrawString("?",new Font("TimesNewRoman",26),new SolidBrush(Color.Green),16,16,format);
+					using (Graphics g = Graphics.FromImage(img))
+					using (StringFormat format = new StringFormat())
+					using (Font font = new Font("TimesNewRoman",26))
+					using (SolidBrush brush = new SolidBrush(Color.Green))
+					{
+						format.Alignment = StringAlignment.Center;
+						format.LineAlignment = StringAlignment.Center;
+						g.DrawString("?",font,brush,16,16,format);
+					}
 				}
 				// Each image is scaled to the list's size: 16x16 small, 32x32 large.
 				smallImages.Images.Add(new Bitmap(img,smallImages.ImageSize));
 				largeImages.Images.Add(new Bitmap(img,largeImages.ImageSize));
+				img.Dispose();
 				imageMap.Add(package.Icon,smallImages.Images.Count-1);
 			}
 			int count = PackageListPeer.GetCountByPackage(model.Connection, package);

@@ -391,7 +391,9 @@ namespace CustomControls
 		public void SetTipText(string text)
 		{
 			// The extra 5 pixels in each direction leave room for the label border.
-			SizeF size = Graphics.FromHwnd(Handle).MeasureString(text, tipLabel.Font);
+			SizeF size;
+			using (Graphics g = Graphics.FromHwnd(Handle))
+				size = g.MeasureString(text, tipLabel.Font);
 
 			tipLabel.Text = text;
 			tipLabel.Location = base.PointToClient(MousePosition);
