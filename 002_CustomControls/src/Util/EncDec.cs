@@ -172,8 +172,12 @@ namespace Util
 				encStream.Write(buffer, 0, bytesRead);
 			} while (bytesRead != 0);
 			
-			encStream.Close();
-			fin.Close();
+			try {
+				encStream.Close();
+			} finally {
+				fin.Close();
+				fout.Close();
+			}
 		}
 	}
 }

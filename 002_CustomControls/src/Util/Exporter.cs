@@ -58,6 +58,7 @@ namespace Util {
 					xml.WriteStartElement("image");
 					xml.WriteString(ConvertTool.toString(image));
 					xml.WriteEndElement();
+					image.Dispose();
 				}
 				string search = DocPeerBase.LoadSearch(model.Connection, doc.Id);
 				// An empty search is left out just like a null one.

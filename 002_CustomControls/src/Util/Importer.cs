@@ -226,6 +226,10 @@ namespace Util
 			{
 				// just don't insert, or map the id
 			}
+			finally
+			{
+				if(img != null) img.Dispose();
+			}
 		}
 
 
@@ -429,6 +433,7 @@ namespace Util
 					// whatever
 				}
 			}
+			if(img != null) img.Dispose();
 		}
 
 		// reads until end inclusive
