@@ -170,6 +170,8 @@ namespace PeerMark.Tests
 			string file = TestEnv.TempFile("friend.pmark");
 			File.WriteAllText(file, "<export><docs><doc name='From a friend' uri='http://friend/' rank='2'/></docs></export>");
 			Run(form => Assert.Equal(new[] { "From a friend", "Rated" }, Rows(form)), file);
+			File.WriteAllText(file, "<export><docs><doc name='Half' uri='http://half/' rank='2'/></docs><package");
+			Assert.Equal(new[] { "Import Failed" }, Answering(() => Run(form => Assert.Equal(new[] { "From a friend", "Rated" }, Rows(form)), file)));
 		}
 
 		[Fact]

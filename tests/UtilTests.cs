@@ -155,7 +155,7 @@ namespace PeerMark.Tests
 			Assert.Equal("m", DeliveryPeer.LoadByTime(c, t1).Message);
 			Assert.NotNull(DeliveryPeer.LoadByTime(c, t2));
 
-			new Importer(model).Import(new StringReader("<export><doc uri='http://new/' rank='1' /><package name='broken'"));
+			Assert.ThrowsAny<XmlException>(() => new Importer(model).Import(new StringReader("<export><doc uri='http://new/' rank='1' /><package name='broken'")));
 			Assert.Null(DocPeer.LoadByUri(c, "http://new/"));
 			Assert.Equal(0, c.TransactionCount);
 		}

@@ -74,7 +74,14 @@ namespace Client
 			if(importFile != null && File.Exists(importFile))
 			{
 				StreamReader stream = new StreamReader(importFile);
-				new Importer(model).Import(stream);
+				try
+				{
+					new Importer(model).Import(stream);
+				}
+				catch(Exception x)
+				{
+					MessageBox.Show("Import failed: " + x.Message, "Import Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
+				}
 				stream.Close();
 			}
 			Application.Run(new MainForm(model));

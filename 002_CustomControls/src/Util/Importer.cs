@@ -194,6 +194,7 @@ namespace Util
 			}
 
 			// store document in database, if it doesn't already exist
+			bool replaced = false;
 			try
 			{
 				// Matching on the address makes a second import of the same file reuse the
@@ -206,6 +207,7 @@ namespace Util
 					// get rid of silly deletes & gets & such, pesky chrome
 					DocPeer.Delete(this.model.Connection, db);
 					db = null;
+					replaced = true;
 				}
 
 				if(db == null)
@@ -224,7 +226,9 @@ namespace Util
 			}
 			catch(Exception ex)
 			{
-				// just don't insert, or map the id
+				// just don't insert, or map the id; a deleted row that was not replaced undoes the
+				// whole import instead of being lost
+				if(replaced) throw;
 			}
 		}
 
@@ -602,10 +606,11 @@ namespace Util
 			}
 			catch(Exception ex)
 			{
-				// Errors are swallowed here, so the caller cannot tell whether the import
-				// succeeded.
+				// Everything is undone and the error is passed on, so the caller can tell that the
+				// import failed.
 				try{this.model.Connection.rollback();}catch(Exception ex2){}
 				if(rdr != null) rdr.Close();
+				throw;
 			}
 		}
 	}
