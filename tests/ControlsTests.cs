@@ -293,6 +293,32 @@ namespace PeerMark.Tests
 		}
 
 		[Fact]
+		public void MostUsedCellDrawsTheTopScoreAtItsRightEnd()
+		{
+			// Scores 1 to 3 at spacing 25.6: the cell is (1 + 8) * 2 + 51.2 + 1 = 70 wide.
+			Bitmap cell = new Bitmap(200, 30);
+			using (Graphics g = Graphics.FromImage(cell))
+			{
+				g.Clear(Color.White);
+				GraphicsUtil.DisplayMostUsedCell(g, 0, 0, 13, 8, 2, 25.6, 1, 3, 3, Color.Blue, 2, Color.Black, 1, Color.Yellow, Color.Red, Color.Red, 0);
+			}
+			List<int> red = Enumerable.Range(0, 200).Where(x => Enumerable.Range(0, 30).Any(y => cell.GetPixel(x, y).ToArgb() == Color.Red.ToArgb())).ToList();
+			Assert.NotEmpty(red);
+			Assert.InRange(red.Max(), 55, 69);
+		}
+
+		[Fact]
+		public void ImportAndExportTellTheirFailures()
+		{
+			Directory.CreateDirectory(Path.GetDirectoryName(Util.PathTool.GetPath("mivelin.databasefile", "mivelin.db")));
+			string broken = TestEnv.TempFile("broken.xml");
+			File.WriteAllText(broken, "<export><doc uri='http://half/' rank='1' /><package name='cut'");
+			Assert.Equal(new[] { "Import Failed" }, Answering(new ImportExportWaiter(broken + ".missing").Import));
+			Assert.Equal(new[] { "Import Failed" }, Answering(new ImportExportWaiter(broken).Import));
+			Assert.Equal(new[] { "Export Failed" }, Answering(new ImportExportWaiter(Path.Combine(broken + ".missing", "out.xml")).Export));
+		}
+
+		[Fact]
 		public void TrialStartsOnFirstRunExpiresAndNoKeyIsAccepted()
 		{
 			SetFirstRun(null);

@@ -68,7 +68,7 @@ namespace CustomControls
 
 			// The gap after each star counts toward that star. With frame 1, margin 2, dimension
 			// 16 and spacing 4, x = 45 becomes 42, and 42 / 20 + 1 = 3.
-			int selected = x / (dimension + spacing) + 1;
+			int selected = x < 0 ? 0 : x / (dimension + spacing) + 1;
 
 			if (selected < 1)
 				return 0;
@@ -179,6 +179,17 @@ namespace CustomControls
 				DrawShape(g, brush, pen, path, position.X, position.Y);
 			}
 
+			frameEdgePen.Dispose();
+			frameFillBrush.Dispose();
+			shapeOnBrush.Dispose();
+			shapeOffBrush.Dispose();
+			path.Dispose();
+			if (shapeOffPen != null)
+				shapeOffPen.Dispose();
+			if (shapeOnPen != null)
+				shapeOnPen.Dispose();
+			if (shapeSelPen != null)
+				shapeSelPen.Dispose();
 			g.Restore(state);
 		}
 
@@ -418,9 +429,9 @@ namespace CustomControls
 				score = maxScore;
 
 			int x = frameWidth + horizMargin;
-			// The position is measured from a score of 0 times spacing after the score has been
-			// clamped to minScore..maxScore.
-			x += (int) (score * spacing + 0.5);
+			// The position is measured from minScore, in steps of spacing, after the score has
+			// been clamped to minScore..maxScore.
+			x += (int) ((score - minScore) * spacing + 0.5);
 
 			int y = frameWidth + vertMargin + gridEdgeWidth / 2 + dimension;
 

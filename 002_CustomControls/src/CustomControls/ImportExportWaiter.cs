@@ -20,8 +20,8 @@ namespace CustomControls
 		}
 
 		/// <summary>
-		/// Opens a separate model on the calling thread; returns null if opening fails, and callers
-		/// then quietly skip the work.
+		/// Opens a separate model on the calling thread; if opening fails it says so and returns
+		/// null, and callers then skip the work.
 		/// </summary>
 		private MiveLinDomain.Model GetModel()
 		{
@@ -33,8 +33,9 @@ namespace CustomControls
 				model = new MiveLinDomain.Model(schema, file);
 				return model;
 			}
-			catch (Exception)
+			catch (Exception x)
 			{
+				MessageBox.Show("Opening the database failed: " + x.Message, "Peer>Mark", MessageBoxButtons.OK, MessageBoxIcon.Error);
 				return null;
 			}
 		}
@@ -44,11 +45,11 @@ namespace CustomControls
 			MiveLinDomain.Model model = GetModel();
 			if (model==null)
 				return;
-			// Opened before the try, so a missing or locked file throws here, outside the catch,
-			// on the worker thread.
-			StreamReader reader = new StreamReader(filename);
+			// Opened inside the try, so a missing or locked file is reported like any other failure.
+			StreamReader reader = null;
 			try 
 			{
+				reader = new StreamReader(filename);
 				Util.Importer importer = new Util.Importer(model);
 				importer.Import(reader);
 			}
@@ -59,7 +60,8 @@ namespace CustomControls
 			}
 			// Reached after both success and a caught failure, so the file and model are released
 			// either way.
-			reader.Close();
+			if (reader != null)
+				reader.Close();
 			model.Dispose();
 		}
 
@@ -69,10 +71,11 @@ namespace CustomControls
 			if (model==null)
 				return;
 			// Creating the writer overwrites any existing file, and it happens before the export
-			// can fail.
-			StreamWriter writer = new StreamWriter(filename);
+			// can fail; a path that cannot be written is reported like any other failure.
+			StreamWriter writer = null;
 			try 
 			{
+				writer = new StreamWriter(filename);
 				Util.Exporter exporter = new Util.Exporter(model);
 				exporter.ExportAll(writer);
 			}
@@ -80,7 +83,8 @@ namespace CustomControls
 			{
 				MessageBox.Show("Export failed: " + x.Message, "Export Failed", MessageBoxButtons.OK, MessageBoxIcon.Error);
 			}
-			writer.Close();
+			if (writer != null)
+				writer.Close();
 			model.Dispose();
 		}
 	}
