@@ -113,6 +113,7 @@ namespace CustomControls
 				// is missing still shows as a blank filled row.
 				Brush backgroundBrush = GetBackgroundBrush();
 				e.Graphics.FillRectangle( backgroundBrush, bounds.X, bounds.Y, bounds.Width, bounds.Height );
+				backgroundBrush.Dispose();
 
 				// Items are expected to hold long document ids. This cast is unchecked here,
 				// unlike in SetTip.
@@ -366,8 +367,10 @@ namespace CustomControls
 
 				Brush backgroundBrush = GetBackgroundBrush( 0 );
 				e.Graphics.FillRectangle( backgroundBrush, bounds.X, bounds.Y, bounds.Width, minHeight / 2 );
+				backgroundBrush.Dispose();
 				backgroundBrush = GetBackgroundBrush( 1 );
 				e.Graphics.FillRectangle( backgroundBrush, bounds.X, bounds.Y + minHeight / 2, bounds.Width, bounds.Height - minHeight / 2 );
+				backgroundBrush.Dispose();
 
 				Doc doc = parent.LoadDoc( (long) parent.Items[ index ] );
 				if ( doc == null ) return;
@@ -390,7 +393,9 @@ namespace CustomControls
 				subThing.OnDrawItem( e );
 				// The divider is drawn last so it sits over the note background at the row's top
 				// edge.
-				e.Graphics.DrawLine( new Pen( UriList.majorDividerColor ), e.Bounds.Left, e.Bounds.Top, e.Bounds.Right, e.Bounds.Top );
+				Pen dividerPen = new Pen( UriList.majorDividerColor );
+				e.Graphics.DrawLine( dividerPen, e.Bounds.Left, e.Bounds.Top, e.Bounds.Right, e.Bounds.Top );
+				dividerPen.Dispose();
 			}
 		}
 
@@ -414,10 +419,10 @@ namespace CustomControls
 			int spacing = 6;
 			int subW = 80;
 			int rightW = 300;
-			// This repeats the column split from UpdateRectangles, but from the list's width, so
-			// the note is measured at the same width it is drawn in. Both copies must change
-			// together or rows will be sized for the wrong wrap.
-			int leftW = parent.Bounds.Width - spacing - subW - rightW;
+			// This repeats the column split from UpdateRectangles, but from the list's client
+			// width, so the note is measured at the same width it is drawn in. Both copies must
+			// change together or rows will be sized for the wrong wrap.
+			int leftW = parent.ClientSize.Width - spacing - subW - rightW;
 			if ( leftW < rightW )
 			{
 				// This is the same even split as in UpdateRectangles, with the same rounding.

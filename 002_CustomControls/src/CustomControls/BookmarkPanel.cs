@@ -77,6 +77,7 @@ namespace CustomControls
 						nameText.Enabled=true;
 					}
 				}
+				Image oldBanner=banner.Image;
 				banner.Enabled=true;
 				if(docs.Count == 0)
 				{
@@ -102,6 +103,9 @@ namespace CustomControls
 					banner.Image=GraphicsUtil.createMessageIcon(Color.LightGray, MULTIPLE_BANNERS, banner.Width, banner.Height);
 					banner.Enabled=true;
 				}
+				// The replaced banner belongs to this panel alone.
+				if(oldBanner != null)
+				{ oldBanner.Dispose(); }
 				checkLinksLinkLabel.Enabled=true;
 				if(docs.Count == 0)
 				{ checkLinksLinkLabel.Enabled=false; }

@@ -57,6 +57,9 @@ namespace CustomControls
 				{
 					components.Dispose();
 				}
+				// The sub-panel not shown in subPanel is no child control, so it is disposed here.
+				emailServerSubPanel.Dispose();
+				emailProxySubPanel.Dispose();
 			}
 			base.Dispose(disposing);
 		}

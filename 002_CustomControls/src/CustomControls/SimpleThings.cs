@@ -589,7 +589,9 @@ namespace CustomControls
 			// A tip is shown only when the text does not fit its cell, measured in the cell font.
 			if (bounds.Contains(mousePoint.X, mousePoint.Y) && text.Length > 0)
 			{
-				SizeF sizef = Graphics.FromHwnd(parent.Handle).MeasureString(this.text, this.font);
+				Graphics g = Graphics.FromHwnd(parent.Handle);
+				SizeF sizef = g.MeasureString(this.text, this.font);
+				g.Dispose();
 				if (sizef.Height > bounds.Height || sizef.Width > bounds.Width)
 				{
 					parent.SetTipText(this.text);
@@ -609,6 +611,7 @@ namespace CustomControls
 				// around the TextBox.
 				Graphics g = parent.CreateGraphics();
 				g.FillRectangle(Brushes.White, bounds);
+				g.Dispose();
 				textEditor.Focus();
 			}
 		}

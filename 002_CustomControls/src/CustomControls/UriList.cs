@@ -150,15 +150,19 @@ namespace CustomControls
 					// A LinearGradientBrush cannot be built over an empty rectangle, so zero or
 					// negative sizes are skipped.
 					if (baseRectangle.Width > 0 && baseRectangle.Height > 0)
-						e.Graphics.FillRectangle(new LinearGradientBrush(baseRectangle, separatorColor1, separatorColor2, LinearGradientMode.Horizontal) ,baseRectangle);
+						using (Brush gradientBrush = new LinearGradientBrush(baseRectangle, separatorColor1, separatorColor2, LinearGradientMode.Horizontal))
+							e.Graphics.FillRectangle(gradientBrush ,baseRectangle);
 
 					// One pixel wider than the solid part so it overlaps the gradient and leaves
 					// no seam.
 					baseRectangle = new Rectangle(e.Bounds.Left, e.Bounds.Top, textLeft - e.Bounds.Left + 1, e.Bounds.Height);
 					if (baseRectangle.Width > 0 && baseRectangle.Height > 0)
-						e.Graphics.FillRectangle(new SolidBrush(separatorColor1) ,baseRectangle);
+						using (Brush solidBrush = new SolidBrush(separatorColor1))
+							e.Graphics.FillRectangle(solidBrush ,baseRectangle);
 
-					e.Graphics.DrawString((string)Items[e.Index], boldFont, new SolidBrush(separatorTextColor), e.Bounds);
+					using (Brush textBrush = new SolidBrush(separatorTextColor))
+						e.Graphics.DrawString((string)Items[e.Index], boldFont, textBrush, e.Bounds);
+					boldFont.Dispose();
 				}
 				else if (Items[e.Index] is long)
 				{
@@ -169,7 +173,8 @@ namespace CustomControls
 				// instead of being covered by it.
 				if(this.SelectedIndices.Contains(e.Index))
 				{
-					e.Graphics.FillRectangle(new SolidBrush(highlightColor) ,e.Bounds);
+					using (Brush highlightBrush = new SolidBrush(highlightColor))
+						e.Graphics.FillRectangle(highlightBrush ,e.Bounds);
 				}
 			}
 			base.OnDrawItem(e);

@@ -161,15 +161,18 @@ namespace Util
 			}
 
 			// timestamp
-			iconName = System.DateTime.Now.ToString("yyyyMMdd't'HHmmss");
+			iconName = System.DateTime.Now.ToString("yyyyMMdd't'HHmmssfff");
 			currentPath = System.IO.Path.Combine(PathTool.GetPath("package.images.user",    "packageimages"), iconName+".png");
 
+			Image box = null, i = null;
+			Graphics g = null;
+			Bitmap frame = null;
 			try
 			{
 				int frameSize = 4;
 
-				Image box = new Bitmap(64, 64, PixelFormat.Format32bppArgb);
-				Image i = new Bitmap(sourcePath);
+				box = new Bitmap(64, 64, PixelFormat.Format32bppArgb);
+				i = new Bitmap(sourcePath);
 
 				// make it square
 				int destWH = 0;
@@ -191,7 +194,7 @@ namespace Util
 					yStart = 0;
 				}
 
-				Graphics g = Graphics.FromImage(box);
+				g = Graphics.FromImage(box);
 				g.CompositingQuality = CompositingQuality.HighQuality;
 				g.InterpolationMode = InterpolationMode.HighQualityBicubic;
 
@@ -205,7 +208,7 @@ namespace Util
 				g.DrawImage(i, dst, src, GraphicsUnit.Pixel);
 
 				string frameFile = System.IO.Path.Combine(PathTool.GetPath("images", "images"), "emptyframe.gif");
-				Bitmap frame = new Bitmap(frameFile);
+				frame = new Bitmap(frameFile);
 				// Black parts of the frame image become transparent so the picture shows through
 				// them.
 				frame.MakeTransparent(Color.Black);
@@ -220,6 +223,14 @@ namespace Util
 			{
 				// Any failure, including a missing frame image, returns null and no icon name.
 				return null;
+			}
+			finally
+			{
+				// Releases the source and frame files and the drawing handles, also on failure.
+				if(g != null) g.Dispose();
+				if(frame != null) frame.Dispose();
+				if(i != null) i.Dispose();
+				if(box != null) box.Dispose();
 			}
 
 			return System.IO.Path.GetFileName(currentPath);
