@@ -218,6 +218,34 @@ namespace PeerMark.Tests
 		}
 
 		[Fact]
+		public void ToolbarWhoseDatabaseCannotBeOpenedClosesWithItsWindow()
+		{
+			SetPath("mivelin.databasefile", Path.Combine(db + ".missing", "mivelin.db"));
+			using (Form other = new Form())
+			{
+				WebBrowserClass page = new WebBrowserClass();
+				ToolbarControl closing = new ToolbarControl { Explorer = page };
+				other.Controls.Add(page);
+				other.Controls.Add(closing);
+				other.Show();
+				closing.CloseDW(0);
+				Assert.True(closing.IsDisposed);
+			}
+		}
+
+		[Fact]
+		public void FailedDescriptionUpdateLeavesNoTransactionOpenSoLaterStarsAreStored()
+		{
+			UpdatingEventHandler refuse = delegate { throw new Exception("refused"); };
+			DocPeerBase.Updating += refuse;
+			Doc doc;
+			try { doc = Visit(Url("/a")); } finally { DocPeerBase.Updating -= refuse; }
+			Ui.Click(Ui.Find<Rating>(toolbar, "rating1"), new Point(40, 8));
+			using (Model m = new Model(TestEnv.Schema, db))
+				Assert.Equal(3, DocPeerBase.Load(m.Connection, doc.Id).Rank);
+		}
+
+		[Fact]
 		public void MailBoxMessagesNavigateRefreshAndSwitchDatabase()
 		{
 			using (ProcessMailBox box = new ProcessMailBox(frame.Handle.ToString(), 1024))

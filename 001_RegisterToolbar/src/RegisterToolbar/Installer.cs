@@ -74,7 +74,6 @@ namespace RegisterToolbar
             try
             {
                 this.RegisterToolbar();
-                Commit(stateSaver);
             }
             catch (Exception ex)
             {

@@ -72,8 +72,8 @@ namespace Toolbar {
 				// Event handlers for special keys must be added after initialization
 				this.BackSpaceDown += new BandObject.BackspaceDownEventHandler( ToolbarControl_BackSpaceDown );
 				try {
-					// If the model cannot be built it stays null, and the later calls that use it
-					// rely on their own exception handling.
+					// If the model cannot be built it stays null: CloseDW and Dispose pass it by, and the
+					// other calls that use it rely on their own exception handling.
 					this.model = new Model( modelSqlFile, modelDbFile );
 				} catch( Exception ) {
 					if ( this.model != null ) {
@@ -93,7 +93,7 @@ namespace Toolbar {
 		public override void CloseDW( uint dwReserved ) {
 			// On close, when "history.days" is zero or less, unrated bookmarks are purged so they
 			// do not outlive the browser session.
-			if (PropertyPeer.GetInteger( this.model.Connection, "history.days", 1 ) <= 0) {
+			if (this.model != null && PropertyPeer.GetInteger( this.model.Connection, "history.days", 1 ) <= 0) {
 				this.model.Connection.beginTransaction();
 				DocPeer.DeleteUnratedOlderThan( this.model.Connection, -9999 );
 				this.model.Connection.commit();
@@ -105,7 +105,7 @@ namespace Toolbar {
 		protected override void Dispose( bool disposing ) {
 			if( disposing ) {
 				if( components != null ) components.Dispose();
-				this.model.Dispose();
+				if( this.model != null ) this.model.Dispose();
 				this.myMailBox.Dispose();
 			}
 			base.Dispose( disposing );
@@ -125,15 +125,16 @@ namespace Toolbar {
 			MiveLinDomain.Database.Connection connection = null;
 			try {
 				Thread.Sleep( 1000 );
-				Image img = GraphicsUtil.GetImageFromBrowser( new IntPtr( this.Explorer.HWND ) );
-				if ( img != null ) {
-					connection = this.model.Connection.clone();
-					if ( connection != null ) {
-						connection.beginTransaction();
-						DocPeerBase.UpdateImage( connection, this.docid, img );
-						connection.commit();
-						connection.close();
-						connection = null;
+				using ( Image img = GraphicsUtil.GetImageFromBrowser( new IntPtr( this.Explorer.HWND ) ) ) {
+					if ( img != null ) {
+						connection = this.model.Connection.clone();
+						if ( connection != null ) {
+							connection.beginTransaction();
+							DocPeerBase.UpdateImage( connection, this.docid, img );
+							connection.commit();
+							connection.close();
+							connection = null;
+						}
 					}
 				}
 			}
@@ -180,7 +181,11 @@ namespace Toolbar {
 						MiveLinDomain.DocPeerBase.
 							UpdateSearch( this.model.Connection, this.docid, WordExtractor.PrintWords( wordExtractor.Dictionary ) );
 						this.model.Connection.commit();
-					} catch (Exception) {}
+					} catch (Exception) {
+						if ( this.model.Connection.TransactionCount > 0 ) {
+							this.model.Connection.rollback();
+						}
+					}
 					
 					try {
 						MiveLinDomain.Doc doc = MiveLinDomain.DocPeerBase.Load(this.model.Connection, docid);
@@ -189,7 +194,11 @@ namespace Toolbar {
 						this.model.Connection.beginTransaction();
 						MiveLinDomain.DocPeerBase.Update( this.model.Connection, doc );
 						this.model.Connection.commit();
-					} catch (Exception) {}
+					} catch (Exception) {
+						if ( this.model.Connection.TransactionCount > 0 ) {
+							this.model.Connection.rollback();
+						}
+					}
 				}
 			}
 			catch (Exception) {}
@@ -280,7 +289,6 @@ namespace Toolbar {
 		private void UpdateToolbar() {
 			if( this.foundMatchingUri ) {
 				Doc doc = DocPeerBase.Load( this.model.Connection, this.docid );
-				if ( doc == null ) return;
 				if( doc != null ) {
 					this.rating1.Points = doc.Rank;
 					this.tagCombo.Text = doc.Tag;
@@ -300,7 +308,9 @@ namespace Toolbar {
 		}
 
 		private bool MissingBanner( Doc doc ) {
-			return DocPeerBase.LoadImage( this.model.Connection, doc.Id ) == null;
+			using ( Image image = DocPeerBase.LoadImage( this.model.Connection, doc.Id ) ) {
+				return image == null;
+			}
 		}
 
 		private void BuildSearchMenuItem( IList list, ContextMenu searchMenu, String mode ) {
@@ -798,15 +808,16 @@ namespace Toolbar {
 
 				if( doc != null ) {
 					try {
-						Image image = DocPeerBase.LoadImage( this.model.Connection, this.docid );
-						if ( image == null ) {
-							// The page snapshot is taken on a background thread because
-							// UpdateBanner sleeps for a second to let the page finish painting. It
-							// writes through a cloned connection so it does not share a
-							// transaction with the UI thread.
-							Thread banner = new Thread( new ThreadStart( UpdateBanner ) );
-							banner.IsBackground = true;
-							banner.Start();
+						using ( Image image = DocPeerBase.LoadImage( this.model.Connection, this.docid ) ) {
+							if ( image == null ) {
+								// The page snapshot is taken on a background thread because
+								// UpdateBanner sleeps for a second to let the page finish painting. It
+								// writes through a cloned connection so it does not share a
+								// transaction with the UI thread.
+								Thread banner = new Thread( new ThreadStart( UpdateBanner ) );
+								banner.IsBackground = true;
+								banner.Start();
+							}
 						}
 					} catch (Exception) {}
 
