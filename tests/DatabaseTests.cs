@@ -160,6 +160,8 @@ namespace PeerMark.Tests
 			c.commit();
 			Assert.Equal(2, PackageListPeer.GetDocsByPackage(c, p).Count);
 			Assert.Null(PackagePeerBase.Load(c, q.Id));
+			// An id whose package is gone is left out
+			Assert.Equal(new ArrayList { "mine.png" }, PackagePeer.GetDistinctCustomIconsByPackageIds(c, new ArrayList { q.Id, p.Id }));
 		}
 
 		[Fact]

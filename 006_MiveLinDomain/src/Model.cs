@@ -74,8 +74,14 @@ namespace MiveLinDomain
 				File.Delete (databaseName);
 				SQLite database = new SQLite();
 				database.open (databaseName);
-				database.execute (FileToString (schemaFilename));
-				database.close();
+				try
+				{
+					database.execute (FileToString (schemaFilename));
+				}
+				finally
+				{
+					database.close();
+				}
 				
 				// The first-run date is written only after the schema exists, through a separate
 				// connection that is closed again.

@@ -53,11 +53,12 @@ namespace MiveLinDomain
       IDictionary dict = new HybridDictionary(10);
       IList packages = new ArrayList();
 
-      // Each id is loaded only once, and packages keep the order of first appearance. Load may
-      // return null for an unknown id, and that null is added to the list.
+      // Each id is loaded only once, and packages keep the order of first appearance. Load
+      // returns null for an id with no package row, and such an id is left out.
       foreach(long packageId in packageIds) {
         if(!dict.Contains(packageId)) {
-          packages.Add(Load(connection, packageId));
+          Package package = Load(connection, packageId);
+          if(package != null) packages.Add(package);
           dict[packageId] = 1;
         }
       }

@@ -145,13 +145,21 @@ namespace MiveLinDomain
 			// Opens its own transaction so delete and insert happen together; the peer checks
 			// require TransactionCount above zero.
 			connection.beginTransaction();
-			// Deleting first keeps at most one row per name.
-			DeleteByName( connection, name ); // No duplicates
-			Property prop = new Property();
-			prop.Name = name;
-			prop.Val = val;
-			PropertyPeerBase.Insert( connection, prop );
-			connection.commit();
+			try
+			{
+				// Deleting first keeps at most one row per name.
+				DeleteByName( connection, name ); // No duplicates
+				Property prop = new Property();
+				prop.Name = name;
+				prop.Val = val;
+				PropertyPeerBase.Insert( connection, prop );
+				connection.commit();
+			}
+			catch ( Exception )
+			{
+				if ( connection.TransactionCount > 0 ) connection.rollback();
+				throw;
+			}
 		}
 
     } // class
