@@ -74,6 +74,7 @@ namespace RegisterToolbar
             try
             {
                 this.RegisterToolbar();
+                Commit(stateSaver);
             }
             catch (Exception ex)
             {

@@ -125,17 +125,17 @@ namespace Toolbar {
 			MiveLinDomain.Database.Connection connection = null;
 			try {
 				Thread.Sleep( 1000 );
-				using ( Image img = GraphicsUtil.GetImageFromBrowser( new IntPtr( this.Explorer.HWND ) ) ) {
-					if ( img != null ) {
-						connection = this.model.Connection.clone();
-						if ( connection != null ) {
-							connection.beginTransaction();
-							DocPeerBase.UpdateImage( connection, this.docid, img );
-							connection.commit();
-							connection.close();
-							connection = null;
-						}
+				Image img = GraphicsUtil.GetImageFromBrowser( new IntPtr( this.Explorer.HWND ) );
+				if ( img != null ) {
+					connection = this.model.Connection.clone();
+					if ( connection != null ) {
+						connection.beginTransaction();
+						DocPeerBase.UpdateImage( connection, this.docid, img );
+						connection.commit();
+						connection.close();
+						connection = null;
 					}
+					img.Dispose();
 				}
 			}
 			catch (Exception )  {
@@ -289,6 +289,7 @@ namespace Toolbar {
 		private void UpdateToolbar() {
 			if( this.foundMatchingUri ) {
 				Doc doc = DocPeerBase.Load( this.model.Connection, this.docid );
+				if ( doc == null ) return;
 				if( doc != null ) {
 					this.rating1.Points = doc.Rank;
 					this.tagCombo.Text = doc.Tag;
@@ -808,16 +809,17 @@ namespace Toolbar {
 
 				if( doc != null ) {
 					try {
-						using ( Image image = DocPeerBase.LoadImage( this.model.Connection, this.docid ) ) {
-							if ( image == null ) {
-								// The page snapshot is taken on a background thread because
-								// UpdateBanner sleeps for a second to let the page finish painting. It
-								// writes through a cloned connection so it does not share a
-								// transaction with the UI thread.
-								Thread banner = new Thread( new ThreadStart( UpdateBanner ) );
-								banner.IsBackground = true;
-								banner.Start();
-							}
+						Image image = DocPeerBase.LoadImage( this.model.Connection, this.docid );
+						if ( image == null ) {
+							// The page snapshot is taken on a background thread because
+							// UpdateBanner sleeps for a second to let the page finish painting. It
+							// writes through a cloned connection so it does not share a
+							// transaction with the UI thread.
+							Thread banner = new Thread( new ThreadStart( UpdateBanner ) );
+							banner.IsBackground = true;
+							banner.Start();
+						} else {
+							image.Dispose();
 						}
 					} catch (Exception) {}
 
