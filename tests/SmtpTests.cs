@@ -2,10 +2,12 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Diagnostics;
+using System.Globalization;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using MeldaBex.Smtp;
 using Xunit;
@@ -26,9 +28,9 @@ namespace PeerMark.Tests
 			readonly StringBuilder output = new StringBuilder(), log = new StringBuilder();
 			public readonly int Port = FreePort();
 
-			public Aiosmtpd()
+			public Aiosmtpd(string options = "")
 			{
-				ProcessStartInfo psi = new ProcessStartInfo("/usr/bin/python3", "-u -m aiosmtpd -n -d -l 127.0.0.1:" + Port);
+				ProcessStartInfo psi = new ProcessStartInfo("/usr/bin/python3", "-u -m aiosmtpd -n -d -l 127.0.0.1:" + Port + " " + options);
 				psi.UseShellExecute = false;
 				psi.RedirectStandardOutput = psi.RedirectStandardError = true;
 				process = Process.Start(psi);
@@ -110,9 +112,9 @@ namespace PeerMark.Tests
 			return true;
 		}
 
-		static CSmtpMail Send(int port, CMailMessage message, string user = null)
+		static CSmtpMail Send(int port, CMailMessage message, string user = null, CSmtpMail smtp = null)
 		{
-			CSmtpMail smtp = new CSmtpMail();
+			smtp = smtp ?? new CSmtpMail();
 			smtp.SmtpServerConfig.ServerName = "127.0.0.1";
 			smtp.SmtpServerConfig.Port = port;
 			smtp.SmtpServerConfig.Timeout = 10;
@@ -236,6 +238,90 @@ namespace PeerMark.Tests
 				Assert.DoesNotContain("ann@", mails[1]);
 				Assert.Contains("Same words for all.\n\n" + Unlicensed, mails[1]);
 			}
+		}
+
+		[Fact]
+		public void ASecondSendOnOneInstanceCarriesOnlyItsOwnHeadersAndRows()
+		{
+			DataTable table = new DataTable();
+			table.Columns.Add("name");
+			table.Columns.Add("mail");
+			table.Rows.Add("Ann", "ann@example.org");
+			CSmtpMail smtp = new CSmtpMail();
+			using (Aiosmtpd server = new Aiosmtpd())
+			{
+				for (int i = 0; i < 2; i++)
+					Assert.Equal("", Send(server.Port, NewMessage("Cc " + i, new CRecipient("Bob", "bob@example.org", CRecipientType.CC)), null, smtp).LastError);
+				// The table itself, then a data reader over it, twice.
+				for (int i = 0; i < 3; i++)
+				{
+					CMailMessage message = NewMessage("Rows " + i);
+					message.RecipientDataSource = i == 0 ? (object)table : table.CreateDataReader();
+					message.RecipientDisplayNameField = "name";
+					message.RecipientEmailField = "mail";
+					Assert.Equal("", Send(server.Port, message, null, smtp).LastError);
+				}
+				string[] mails = server.Mails(5);
+				Assert.Contains("From: Sam Sender<sam@example.org>\nCc: Bob<bob@example.org>\nSubject: Hello there\n", mails[1]);
+				Assert.Contains("From: Sam Sender<sam@example.org>\nTo: Ann<ann@example.org>\nSubject: Hello there\n", mails[4]);
+				Assert.Equal(2, table.Columns.Count);
+				Assert.Equal(1, table.Rows.Count);
+			}
+		}
+
+		[Fact]
+		public void HeadersAreDatedInRfc2822FormAndEndBeforeTheMimePreamble()
+		{
+			CultureInfo culture = CultureInfo.CurrentCulture;
+			CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+			try
+			{
+				using (Aiosmtpd server = new Aiosmtpd())
+				{
+					Assert.Equal("", Send(server.Port, NewMessage("Some words.", new CRecipient("Ann", "ann@example.org"))).LastError);
+					string mail = server.Mails(1)[0];
+					Assert.Matches("\nDate: (Mon|Tue|Wed|Thu|Fri|Sat|Sun), \\d\\d (Jan|Feb|Mar|Apr|May|Jun|Jul|Aug|Sep|Oct|Nov|Dec) \\d{4} \\d\\d:\\d\\d:\\d\\d [+-]\\d{4}\n", mail);
+					Assert.Contains("Content-Transfer-Encoding: 7bit\nX-Peer: ", mail);
+				}
+			}
+			finally { CultureInfo.CurrentCulture = culture; }
+		}
+
+		[Fact]
+		public void BodyLinesStartingWithADotArriveWholeAndAnEmbeddedStylesheetDecodes()
+		{
+			string css = "p.note { color: red; }\n.wide { width: 100%; }\na[href=\"x\"] { background-image: none; }\n.last { margin: 0; }\n";
+			foreach (CMailSendingMode mode in new[] { CMailSendingMode.Normal, CMailSendingMode.MailingList })
+			{
+				CMailMessage message = NewMessage(null, new CRecipient("Ann", "ann@example.org"));
+				message.BodySource = TempFile("page.html", "<link rel=stylesheet href=\"" + TempFile("style.css", css) + "\">\r\n<p>one</p>\r\n.\r\n..two\r\n<p>three</p>");
+				message.BodyFormat = CMailMessageFormat.HTML;
+				message.ImageDisplayMode = CMailMessageImageMode.Embeded;
+				message.SendMode = mode;
+				using (Aiosmtpd server = new Aiosmtpd())
+				{
+					Assert.Equal("", Send(server.Port, message).LastError);
+					string mail = server.Mails(1)[0];
+					Assert.Contains("<link rel=stylesheet href=\"cid:mcss\">\n<p>one</p>\n.\n..two\n<p>three</p>\n\n" + Unlicensed, mail);
+					const string qp = "Content-Transfer-Encoding: quoted-printable\n\n";
+					string part = mail.Substring(mail.IndexOf(qp) + qp.Length);
+					part = Regex.Replace(part.Replace("=\n", ""), "=([0-9A-F]{2})", m => ((char)Convert.ToInt32(m.Groups[1].Value, 16)).ToString());
+					Assert.StartsWith(css, part);
+				}
+			}
+		}
+
+		[Fact]
+		public void MailRefusedAfterItsDataGivesLastError()
+		{
+			foreach (CMailSendingMode mode in new[] { CMailSendingMode.Normal, CMailSendingMode.MailingList })
+				// The server answers the end of the data with 552 Error: Too much mail data.
+				using (Aiosmtpd server = new Aiosmtpd("-s 200"))
+				{
+					CMailMessage message = NewMessage("More words than the server takes.", new CRecipient("Ann", "ann@example.org"));
+					message.SendMode = mode;
+					Assert.Equal("Error communicating server!", Send(server.Port, message).LastError);
+				}
 		}
 
 		[Fact]

@@ -322,6 +322,7 @@ public class CSmtpMail : ILicensedComponent
     client.NoDelay = true;
 
     this.strTo = "";
+    this.strCc = "";
     try
     {
       client.Connect(SmtpServerConfig.ServerName, SmtpServerConfig.Port);
@@ -446,7 +447,7 @@ public class CSmtpMail : ILicensedComponent
     }
     //(At this stage we can start sending the actual data of the message)
     //After all the data is sent, we end the session by sending a '.<CR><LF>' message alone
-    this.SendText("Date: " + DateTime.Now.ToLongDateString() + "\r\n");
+    this.SendText("Date: " + DateTime.UtcNow.ToString("ddd, dd MMM yyyy HH:mm:ss '+0000'", System.Globalization.CultureInfo.InvariantCulture) + "\r\n");
     this.SendText("From: " + StripLineBreaks(message.Sender.ToString()) + "\r\n");
     if (this.strTo != "")
     {
@@ -515,11 +516,14 @@ public class CSmtpMail : ILicensedComponent
           ((CMailAttachment)(message.Attachments[i]));
       strBodyPart = strBodyPart + strAttachMime;
     }
-    strBodyPart = strBodyPart + "\r\n" + "." + "\r\n";
+    // A line that starts with a dot gets one more, so that no line of the message ends the data.
+    strBodyPart = strBodyPart.Replace("\r\n.", "\r\n..") + "\r\n" + "." + "\r\n";
     this.SendText(strBodyPart);
-    // The reply to the end-of-data line is read so that the next response lines up with the next
-    // command.
-    strStatusCode = GetServerStatusCode();
+    // The reply to the end-of-data line tells whether the server took the message.
+    if (GetServerStatusCode() != "250")
+    {
+      throw (new System.Exception("Error communicating server!"));
+    }
     return objReturn;
   }
 
@@ -559,7 +563,7 @@ public class CSmtpMail : ILicensedComponent
     }
     //(At this stage we can start sending the actual data of the message)
     //After all the data is sent, we end the session by sending a '.<CR><LF>' message alone
-    this.SendText("Date: " + DateTime.Now.ToLongDateString() + "\r\n");
+    this.SendText("Date: " + DateTime.UtcNow.ToString("ddd, dd MMM yyyy HH:mm:ss '+0000'", System.Globalization.CultureInfo.InvariantCulture) + "\r\n");
     this.SendText("From: " + sender + "\r\n");
     this.SendText("To: " + recipient + "\r\n");
     this.SendText("Subject: " + subject + "\r\n");
@@ -574,9 +578,13 @@ public class CSmtpMail : ILicensedComponent
                (CMailAttachment)(attachments[i])));
     }
 
+    strBodyPart.Replace("\r\n.", "\r\n..");
     strBodyPart.Append("\r\n" + "." + "\r\n");
     this.SendText(strBodyPart.ToString());
-    strStatusCode = GetServerStatusCode();
+    if (GetServerStatusCode() != "250")
+    {
+      throw (new System.Exception("Error communicating server!"));
+    }
     return objReturn;
   }
 
@@ -729,24 +737,32 @@ public class CSmtpMail : ILicensedComponent
       {
         //If we are here then it has to be datareader
         System.Data.IDataReader objIDataReader = (System.Data.IDataReader)(objCMailMessage.RecipientDataSource);
-        System.Data.DataTable objDatatblSchema = new System.Data.DataTable();
-        objDatatblSchema = objIDataReader.GetSchemaTable();
-        for (int i = 0; i <= objDatatblSchema.Rows.Count - 1; i++)
+        try
         {
-          System.Data.DataColumn objDatacol = new System.Data.DataColumn();
-          objDatacol.ColumnName = objDatatblSchema.Rows[i][0].ToString();
-          objDatatable.Columns.Add(objDatacol);
-        }
-        while (objIDataReader.Read())
-        {
-          System.Data.DataRow objDatarow = objDatatable.NewRow();
-          for (int i = 0; i <= objDatatable.Columns.Count - 1; i++)
+          System.Data.DataTable objDatatblSchema = new System.Data.DataTable();
+          objDatatblSchema = objIDataReader.GetSchemaTable();
+          // The rows go into a table of this send's own, not into an earlier send's or the caller's.
+          objDatatable = new System.Data.DataTable();
+          for (int i = 0; i <= objDatatblSchema.Rows.Count - 1; i++)
           {
-            objDatarow[i] = objIDataReader.GetValue(i);
+            System.Data.DataColumn objDatacol = new System.Data.DataColumn();
+            objDatacol.ColumnName = objDatatblSchema.Rows[i][0].ToString();
+            objDatatable.Columns.Add(objDatacol);
           }
-          objDatatable.Rows.Add(objDatarow);
+          while (objIDataReader.Read())
+          {
+            System.Data.DataRow objDatarow = objDatatable.NewRow();
+            for (int i = 0; i <= objDatatable.Columns.Count - 1; i++)
+            {
+              objDatarow[i] = objIDataReader.GetValue(i);
+            }
+            objDatatable.Rows.Add(objDatarow);
+          }
         }
-        objIDataReader.Close();
+        finally
+        {
+          objIDataReader.Close();
+        }
       }
     }
     catch (System.Exception e)
@@ -768,12 +784,13 @@ public class CSmtpMail : ILicensedComponent
     double endTimeValue;
     TimeSpan objTspan;
 
-    objTspan = DateAndTime.Now.TimeOfDay;
+    // Seconds since a fixed point, not since midnight, so a wait across midnight still times out.
+    objTspan = new TimeSpan(DateTime.UtcNow.Ticks);
     startsTimeValue = objTspan.TotalSeconds;
     b = new byte[this.client.ReceiveBufferSize + 1];
     while (this.clientstream.DataAvailable == false)
     {
-      objTspan = DateAndTime.Now.TimeOfDay;
+      objTspan = new TimeSpan(DateTime.UtcNow.Ticks);
       endTimeValue = objTspan.TotalSeconds - startsTimeValue;
       if (endTimeValue > SmtpServerConfig.Timeout)
       {

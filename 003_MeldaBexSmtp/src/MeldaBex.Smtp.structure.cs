@@ -20,7 +20,7 @@ internal class CMimeUtils
     StringBuilder objSB = new StringBuilder();
     objSB.Append("MIME-Version: 1.0\r\n");
     objSB.Append("Content-Type: multipart/related; boundary=\"NextMimePart\"\r\n");
-    objSB.Append("Content-Transfer-Encoding: 7bit\r\n");
+    objSB.Append("Content-Transfer-Encoding: 7bit\r\n\r\n");
     objSB.Append("This message is in MIME format. Since your mail reader does not understand\r\n");
     objSB.Append("this format, some or all of this message may not be legible.\r\n");
     objSB.Append("\r\n--NextMimePart\r\n");
@@ -87,7 +87,8 @@ internal class CMimeUtils
   }
   /// <summary>
   /// pCssPath must be an absolute URI. The http scheme is fetched from the web and any other scheme
-  /// is read as a file. The text is broken into lines of 100 characters each.
+  /// is read as a file. The text is encoded as quoted-printable in lines of 100 characters of the
+  /// text each, ended by soft line breaks; its equals signs and line breaks are written as escapes.
   /// </summary>
   internal static string GetMimeCssPart(string pCssPath, string pCid)
   {
@@ -115,13 +116,13 @@ internal class CMimeUtils
     {
       if ((strCssText.Length - (i + 100)) < 0)
       {
-        strRetVal = strRetVal + strCssText.Substring (i,(strCssText.Length - i));
+        strRetVal = strRetVal + strCssText.Substring (i,(strCssText.Length - i)).Replace("=", "=3D").Replace("\r", "=0D").Replace("\n", "=0A");
       }
       else
       {
-        strRetVal = strRetVal + strCssText.Substring(i,100);
+        strRetVal = strRetVal + strCssText.Substring(i,100).Replace("=", "=3D").Replace("\r", "=0D").Replace("\n", "=0A");
       }
-      strRetVal = strRetVal + "\r\n";
+      strRetVal = strRetVal + "=\r\n";
     }
     return strEncodedCssText + strRetVal;
 
