@@ -80,7 +80,18 @@ namespace MeldaBex.Smtp
             // zero length.
             FileStream stream = File.Open(tempFileName, FileMode.Open);
             HttpWebRequest request = (HttpWebRequest)WebRequest.Create(url);
-            HttpWebResponse response = (HttpWebResponse)request.GetResponse();
+            HttpWebResponse response;
+            try
+            {
+                response = (HttpWebResponse)request.GetResponse();
+            }
+            catch
+            {
+                // The caller gets no path to delete, so the file goes here.
+                stream.Close();
+                File.Delete(tempFileName);
+                throw;
+            }
             Stream responseStream = response.GetResponseStream();
             buffer = new byte[0x400];
             while (true)
