@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Drawing;
@@ -7,6 +8,8 @@ using System.Linq;
 using System.Net;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
+using System.Runtime.Serialization;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Windows.Forms;
@@ -319,7 +322,7 @@ namespace PeerMark.Tests
 		[Fact]
 		public void MailboxSwitchesModesReloadsAndImports()
 		{
-			Bookmark("Rated", "http://a/", 2, 1, 2);
+			Pack("Reading", Bookmark("Rated", "http://a/", 2, 1, 2, "work"));
 			Bookmark("Visited", "http://b/", 0);
 			string file = TestEnv.TempFile("mail.pmark");
 			File.WriteAllText(file, "<export><docs><doc name='Imported' uri='http://imported/' rank='1'/></docs></export>");
@@ -327,10 +330,20 @@ namespace PeerMark.Tests
 			{
 				using (ProcessMailBox box = new ProcessMailBox(form.Handle.ToString(), 1024))
 				{
+					// A launch clears the tag filter and the package selection on the window's thread.
+					UriList list = Find<UriList>(form, "uriList");
+					PackageListView packages = Find<PackageListView>(form, "packageListView");
+					bool offThread = false;
+					list.SelectedIndexChanged += delegate { offThread |= list.InvokeRequired; };
+					packages.SelectedIndexChanged += delegate { offThread |= packages.InvokeRequired; };
+					Find<ComboBox>(form, "filterTagComboBox").Text = "work";
+					Select(list, 1);
 					box.SetContent("launch:history", TimeSpan.FromSeconds(5));
 					Until(() => Checked(form, "Sort by History") && Rows(form).SequenceEqual(new[] { "Visited", "Rated" }));
+					packages.Items[0].Selected = true;
 					box.SetContent("launch:frequency", TimeSpan.FromSeconds(5));
 					Until(() => Checked(form, "Sort by Frequency") && Rows(form).SequenceEqual(new[] { "Rated" }));
+					Assert.False(offThread);
 					Bookmark("Added elsewhere", "http://c/", 5);
 					box.SetContent("database-change:none", TimeSpan.FromSeconds(5));
 					Until(() => Rows(form).Length == 2);
@@ -544,6 +557,23 @@ namespace PeerMark.Tests
 				Assert.True(Checked(form, "Banner") && Checked(form, "Sort by Rating") && Checked(form, "Reverse Order"));
 				Assert.Equal(new[] { "Low", "High" }, Rows(form));
 			});
+		}
+
+		[Fact]
+		public void SettingsStayThroughAFailedSaveAndComeBackOnlyAsTheirOwnTypes()
+		{
+			Directory.CreateDirectory(profile);
+			ConfigFile config = ConfigFile.GetInstance();
+			config["mainform.size"] = new Size(700, 500);
+			config.Save();
+			config["other"] = new Button();
+			Assert.Throws<SerializationException>(() => config.Save());
+			NewProcess();
+			Assert.Equal(new Size(700, 500), ConfigFile.GetInstance()["mainform.size"]);
+			using (FileStream file = File.Create(Path.Combine(profile, "config.dat")))
+				new BinaryFormatter().Serialize(file, new Hashtable { { "mainform.size", new Size(700, 500) }, { "other", new ArrayList() } });
+			NewProcess();
+			Assert.Throws<SerializationException>(() => ConfigFile.GetInstance());
 		}
 	}
 }

@@ -3,6 +3,8 @@ using System.IO;
 using System.Collections;
 using System.Runtime.Serialization;
 using System.Runtime.Serialization.Formatters.Binary;
+using System.Drawing;
+using CustomControls;
 using Util;
 
 namespace Client
@@ -83,6 +85,7 @@ public class ConfigFile
       try  
       {
         BinaryFormatter serializer = new BinaryFormatter();
+        serializer.Binder = new SettingsBinder();
         data = (Hashtable)serializer.Deserialize(stream);
       }
       catch (SerializationException e)
@@ -99,12 +102,13 @@ public class ConfigFile
 
   //----------------------------------------------------------
   private void Serialize()
-  { // Opens a file and serializes the data into it.
-    Stream stream = new FileStream(filename, FileMode.Create);
+  { // Serializes the data in memory, then writes it to the file, so a failure leaves the file as it was.
+    MemoryStream stream = new MemoryStream();
     BinaryFormatter serializer = new BinaryFormatter();
     try  
     {
       serializer.Serialize(stream, data);
+      File.WriteAllBytes(filename, stream.ToArray());
     }
     catch (SerializationException e)
     {
@@ -114,6 +118,22 @@ public class ConfigFile
     finally
     {
       stream.Close();
+    }
+  }
+
+  //----------------------------------------------------------
+  /// <summary>
+  /// Gives the file back only the types the settings hold: the table, the window size and the
+  /// list's display and sort modes.
+  /// </summary>
+  private class SettingsBinder : SerializationBinder
+  {
+    public override Type BindToType(string assemblyName, string typeName)
+    {
+      foreach(Type type in new Type[] { typeof(Hashtable), typeof(Size), typeof(UriListDisplayItemMode), typeof(UriListSortMode), typeof(UriListSortDirection) })
+        if(type.FullName==typeName)
+          return type;
+      throw new SerializationException("Settings hold no " + typeName);
     }
   }
 

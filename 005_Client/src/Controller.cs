@@ -224,23 +224,27 @@ namespace Client {
 						string launchAction = messageContent.Trim().ToLower();
 						try {
 							if(launchAction.Equals("frequency")) {
-								this.uriList.DisplaySubMode = UriListDisplaySubMode.FREQUENCY;
-								this.SortMode = UriListSortMode.FREQUENCY;
-								this.SortDirection = UriListSortDirection.NORMAL;
-								this.FilterString = "";
-								this.FilterTag = "";
-                                this.packageListView.SelectedItems.Clear();
-								// Display-mode and list updates are marshalled to the UI
-								// thread, because this loop runs off the UI thread.
+								// The controls are changed, and the display-mode and list updates
+								// made, on the UI thread, because this loop runs off the UI thread.
+								this.uriList.BeginInvoke(new MethodInvoker(delegate {
+									this.uriList.DisplaySubMode = UriListDisplaySubMode.FREQUENCY;
+									this.SortMode = UriListSortMode.FREQUENCY;
+									this.SortDirection = UriListSortDirection.NORMAL;
+									this.FilterString = "";
+									this.FilterTag = "";
+									this.packageListView.SelectedItems.Clear();
+								}));
 								this.uriList.BeginInvoke(displayModelChangedMethod);
 								this.uriList.BeginInvoke(updateAllMethod);
 							} else if(launchAction.Equals("history")) {
-								this.uriList.DisplaySubMode = UriListDisplaySubMode.HISTORY;
-								this.SortMode = UriListSortMode.HISTORY;
-								this.SortDirection = UriListSortDirection.NORMAL;
-								this.FilterString = "";
-								this.FilterTag = "";
-								this.packageListView.SelectedItems.Clear();
+								this.uriList.BeginInvoke(new MethodInvoker(delegate {
+									this.uriList.DisplaySubMode = UriListDisplaySubMode.HISTORY;
+									this.SortMode = UriListSortMode.HISTORY;
+									this.SortDirection = UriListSortDirection.NORMAL;
+									this.FilterString = "";
+									this.FilterTag = "";
+									this.packageListView.SelectedItems.Clear();
+								}));
 								this.uriList.BeginInvoke(displayModelChangedMethod);
 								this.uriList.BeginInvoke(updateAllMethod);
 							} else if(launchAction.Equals("search")) {
@@ -269,9 +273,9 @@ namespace Client {
 								Model model = new Model(schemaFilename, myDatabaseFilename);
 								try {
 									Importer importer = new Importer(model);
-									StreamReader stream = new StreamReader(databaseFilename);
-									importer.Import(stream);
-									stream.Close();
+									using(StreamReader stream = new StreamReader(databaseFilename)) {
+										importer.Import(stream);
+									}
 									this.uriList.BeginInvoke(updateAllMethod);
 									MessageBox.Show("Import complete", "Bookmark Import", MessageBoxButtons.OK, MessageBoxIcon.Information);
 								} catch(Exception ex) {
