@@ -74,7 +74,8 @@ namespace Client
 				this.inChannel = inChannel;
 				this.outChannel = outChannel;
 				this.documentCompleteLock = new object();
-				this.documents = new ArrayList();
+				// Pages complete on the UI thread while this controller's thread clears and reads the list.
+				this.documents = ArrayList.Synchronized(new ArrayList());
 				browser.DocumentComplete += new AxSHDocVw.DWebBrowserEvents2_DocumentCompleteEventHandler(this.browser_DocumentComplete);
 				browser.NavigateError += new AxSHDocVw.DWebBrowserEvents2_NavigateErrorEventHandler(this.browser_NavigateError);
 				this.myThread = new Thread(new ThreadStart(this.run));
@@ -110,7 +111,7 @@ namespace Client
 				try
 				{
 					Console.WriteLine("Parsing {0} documents", documents.Count);
-					foreach (IHTMLDocument3 d in documents)
+					foreach (IHTMLDocument3 d in new ArrayList(documents))
 					{
 						if (d != null)
 						{
@@ -278,7 +279,7 @@ namespace Client
 			{
 				SHDocVw.WebBrowser browser = (SHDocVw.WebBrowser)e.pDisp;
 				documents.Add(browser.Document);
-				if (url.Equals(e.uRL))
+				if (url != null && url.Equals(e.uRL))
 				{
 					lock (documentCompleteLock)
 					{
@@ -453,8 +454,15 @@ namespace Client
 					}
 					catch (Exception)
 					{
+						// A result that fails to store is rolled back, so its transaction does not
+						// stay open under the results that follow.
+						if (connection.TransactionCount > 0)
+						{
+							try { connection.rollback(); } catch (Exception) {}
+						}
 					}
 				}
+				connection.close();
 				finishButton.PerformClick();
 			}
 		}
