@@ -254,19 +254,22 @@ namespace Client
 			// from the top-left, with a gray 1-pixel border.
 			const int WIDTH = 196;
 			const int HEIGHT = 40;
-			System.Drawing.Image framedImage = new Bitmap(WIDTH, HEIGHT);
+			System.Drawing.Image framedImage = new Bitmap(WIDTH + 2, HEIGHT + 2);
 			Graphics framedGraphics = Graphics.FromImage(framedImage);
 			const int XADD = 1;
 			const int YADD = 1;
 			Rectangle src = new Rectangle(0, 0, WIDTH, HEIGHT);
 			Rectangle dest = new Rectangle(XADD, YADD, WIDTH, HEIGHT);
 			Pen pen = new Pen(Color.Gray, 1.0f); 
-			// The border starts at 0,0 and spans WIDTH by HEIGHT, so its right and bottom edges
-			// fall on the last pixel outside the bitmap.
-			Rectangle border = new Rectangle(XADD-1, YADD-1, WIDTH, HEIGHT);
+			// The border starts at 0,0 and runs round the image on the bitmap's outermost pixels,
+			// so the bitmap is two pixels wider and higher than the image.
+			Rectangle border = new Rectangle(XADD-1, YADD-1, WIDTH+1, HEIGHT+1);
 			framedGraphics.DrawRectangle(pen, border);
 			framedGraphics.DrawImage(image, dest, src, GraphicsUnit.Pixel);
+			pen.Dispose();
+			framedGraphics.Dispose();
 			String fullpath = SaveTempImage(framedImage, tmpdir, imageList);
+			framedImage.Dispose();
 			xml.WriteStartElement("banner");
 			xml.WriteAttributeString("image", fullpath);
 			xml.WriteEndElement();
@@ -293,6 +296,7 @@ namespace Client
 			if (null != banner) 
 			{ 
 				this.XmlBanner(xml, doc, tmpdir, imageList, banner);
+				banner.Dispose();
 			}
 			this.XmlNote(xml, doc);
 
@@ -436,7 +440,8 @@ namespace Client
 			xslt = new XslTransform();
 			// The stylesheet path is read from configuration; if it is empty, opening the file
 			// fails.
-			xslt.Load(new XmlTextReader(new StreamReader(xslfile)), null, null); // load the stylesheet.
+			using (StreamReader xslReader = new StreamReader(xslfile))
+				xslt.Load(new XmlTextReader(xslReader), null, null); // load the stylesheet.
 			xslt.Transform(new XPathDocument(new StringReader(l3)),null,output,null);	
 
 			return output.ToString();

@@ -29,7 +29,9 @@ namespace Client
         {
             String url = null;
             String name = file.Name;
-            String content = (new StreamReader(file.OpenRead())).ReadToEnd();
+            String content;
+            using (StreamReader reader = new StreamReader(file.OpenRead()))
+                content = reader.ReadToEnd();
             Match m = internetShortcutRE.Match(content);
 
             if (m.Success)
