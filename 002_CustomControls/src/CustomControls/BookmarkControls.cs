@@ -680,7 +680,8 @@ namespace CustomControls
 				tag.Text = doc.Tag;
 				subThing.Rating = doc.Rank;
 				subThing.Decay = GraphicsUtil.Decay( doc.TimesUsed, doc.LastUsed );
-				// The image is loaded by document id on every paint of the row.
+				// The image is loaded by document id on every paint of the row; the last row's is let go.
+				if ( image.Image != null ) image.Image.Dispose();
 				image.Image = parent.LoadImage(doc.Id);
 
 				name.OnDrawItem( e );

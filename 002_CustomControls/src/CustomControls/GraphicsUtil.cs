@@ -609,6 +609,7 @@ namespace CustomControls
 				strformat.Trimming = StringTrimming.EllipsisCharacter;
 				RectangleF realPosition = CalcJustifiedTextPosition(g, f, s, r, u, v, lineNum, numLines);
 				g.DrawString(s, f, b, realPosition,	strformat);
+				strformat.Dispose();
 			}
 		}
 
@@ -632,6 +633,7 @@ namespace CustomControls
 				Pen p = new Pen(Color.Gray, 1);
 				Rectangle outerShape = new Rectangle(x + safety / 2 - 1,	y + safety / 2 - 1, width - safety, height - safety);
 				g.DrawRectangle(p, outerShape);
+				p.Dispose();
 
 				g.DrawImage(image, trueShape, source, GraphicsUnit.Pixel);
 			}

@@ -126,6 +126,7 @@ namespace Util {
 					xml.WriteAttributeString("name", name);
 					xml.WriteString(ConvertTool.toString(image));
 				xml.WriteEndElement();
+				image.Dispose();
 			}
 		}
 
