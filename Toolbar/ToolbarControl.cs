@@ -47,7 +47,7 @@ namespace Toolbar {
 		private System.Windows.Forms.ToolBarButton historyButton;
 		private System.Windows.Forms.ToolBarButton oftenButton;
 		private System.Windows.Forms.ToolBarButton deleteButton;
-		private System.Windows.Forms.ToolBarButton seperator1;
+		private System.Windows.Forms.ToolBarButton separator1;
 		private System.Windows.Forms.ContextMenu historySearchMenu;
 		private System.Windows.Forms.ContextMenu frequencySearchMenu;
 		private System.Windows.Forms.MenuItem menuItem1;
@@ -413,7 +413,7 @@ namespace Toolbar {
 			this.historySearchMenu = new System.Windows.Forms.ContextMenu();
 			this.oftenButton = new System.Windows.Forms.ToolBarButton();
 			this.frequencySearchMenu = new System.Windows.Forms.ContextMenu();
-			this.seperator1 = new System.Windows.Forms.ToolBarButton();
+			this.separator1 = new System.Windows.Forms.ToolBarButton();
 			this.deleteButton = new System.Windows.Forms.ToolBarButton();
 			this.SuspendLayout();
 			// 
@@ -576,7 +576,7 @@ namespace Toolbar {
 			this.toolBar2.Buttons.AddRange(new System.Windows.Forms.ToolBarButton[] {
 																						this.historyButton,
 																						this.oftenButton,
-																						this.seperator1,
+																						this.separator1,
 																						this.deleteButton});
 			this.toolBar2.ButtonSize = new System.Drawing.Size(16, 18);
 			this.toolBar2.Cursor = System.Windows.Forms.Cursors.Default;
@@ -615,9 +615,9 @@ namespace Toolbar {
 			// 
 			this.frequencySearchMenu.Popup += new System.EventHandler(this.frequencySearchMenu_Popup);
 			// 
-			// seperator1
+			// separator1
 			// 
-			this.seperator1.Style = System.Windows.Forms.ToolBarButtonStyle.Separator;
+			this.separator1.Style = System.Windows.Forms.ToolBarButtonStyle.Separator;
 			// 
 			// deleteButton
 			// 
