@@ -11,8 +11,8 @@ namespace CustomControls {
 			catch (Exception) {
 				try {
 					SHDocVw.InternetExplorer ie = new SHDocVw.InternetExplorerClass();
-					Object x01 = new object();
-					ie.Navigate(url, ref x01, ref x01, ref x01, ref x01);
+					Object empty = new object();
+					ie.Navigate(url, ref empty, ref empty, ref empty, ref empty);
 					ie.Visible = true;
 				}
 				catch (Exception e) {
