@@ -27,11 +27,9 @@ namespace CustomControls
 		{
 			string schema = Util.PathTool.GetPath("mivelin.schemafile", "clientSchema.sql");
 			string file = Util.PathTool.GetPath("mivelin.databasefile", "mivelin.db");
-			MiveLinDomain.Model model;
 			try 
 			{
-				model = new MiveLinDomain.Model(schema, file);
-				return model;
+				return new MiveLinDomain.Model(schema, file);
 			}
 			catch (Exception x)
 			{
