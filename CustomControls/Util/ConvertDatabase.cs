@@ -11,14 +11,14 @@ namespace Util
 	{
 		private static void RemoveUntrimmedUris(Model model) {
 			// Create a dictionary of all URIs in the database to avoid duplicate key constraint violations.
-			IList docPackageList = DocPeerBase.List(model.Connection, "");
-			HybridDictionary dictionary = new HybridDictionary(docPackageList.Count);
-			foreach(Doc doc in docPackageList) {
+			IList docList = DocPeerBase.List(model.Connection, "");
+			HybridDictionary dictionary = new HybridDictionary(docList.Count);
+			foreach(Doc doc in docList) {
 				dictionary[doc.Uri] = null;
 			}
 
 			model.Connection.beginTransaction();
-			foreach(Doc doc in docPackageList) {
+			foreach(Doc doc in docList) {
 				string uri = doc.Uri.Trim();
 				if(!uri.Equals(doc.Uri)) {
 					if(dictionary.Contains(uri)) {
