@@ -319,27 +319,27 @@ namespace CustomControls
 			// Only the note and description span the full height.
 			int height = minHeight / 2;
 			int subW = 80;
-			int rightW = 300;
-			int leftW = bounds.Width - spacing - subW - rightW;
-			if ( leftW < rightW )
+			int nameW = 300;
+			int noteW = bounds.Width - spacing - subW - nameW;
+			if ( noteW < nameW )
 			{
 				// When the right-hand space would be narrower than the 300 wide column, the two
-				// are split evenly. For example, at width 600, leftW is 600 - 6 - 80 - 300 = 214.
-				// avg is 257, so rightW becomes 257 and leftW 258, and leftW always gets the extra
+				// are split evenly. For example, at width 600, noteW is 600 - 6 - 80 - 300 = 214.
+				// avg is 257, so nameW becomes 257 and noteW 258, and noteW always gets the extra
 				// pixel.
-				double avg = ( rightW + leftW ) / 2.0;
-				rightW = (int) avg;
-				leftW = (int) ( avg + 1.0 );
+				double avg = ( nameW + noteW ) / 2.0;
+				nameW = (int) avg;
+				noteW = (int) ( avg + 1.0 );
 			}
-			int middleW = rightW;
+			int tagW = nameW;
 
 			subThing.SetBounds( bounds.Left, bounds.Top, subW, height );
-			name.SetBounds( bounds.Left + spacing + subW, bounds.Top, rightW, height );
-			tag.SetBounds( bounds.Left + spacing + subW, bounds.Top + height, middleW, height );
+			name.SetBounds( bounds.Left + spacing + subW, bounds.Top, nameW, height );
+			tag.SetBounds( bounds.Left + spacing + subW, bounds.Top + height, tagW, height );
 			// The note and description share one rectangle, and OnDrawItem draws at most one of
 			// them.
-			note.SetBounds( bounds.Left + spacing + subW + rightW, bounds.Top, leftW, bounds.Height );
-			desc.SetBounds( bounds.Left + spacing + subW + rightW, bounds.Top, leftW, bounds.Height );
+			note.SetBounds( bounds.Left + spacing + subW + nameW, bounds.Top, noteW, bounds.Height );
+			desc.SetBounds( bounds.Left + spacing + subW + nameW, bounds.Top, noteW, bounds.Height );
 		}
 
 		private Brush GetBackgroundBrush( int offset )
@@ -404,8 +404,8 @@ namespace CustomControls
 			// The text is wrapped to 15 pixels less than the column and the row gets 15 pixels on
 			// top. For example, a wrapped height of 31.4 gives 15 + 32 = 47. It always uses the
 			// note font, which has the same size as the description font.
-			SizeF tagLen = g.MeasureString( text, fontNote, width - 15 );
-			return 15 + ( (int) ( tagLen.Height + 1.0 ) );
+			SizeF textSize = g.MeasureString( text, fontNote, width - 15 );
+			return 15 + ( (int) ( textSize.Height + 1.0 ) );
 		}
 
 		public void OnMeasureItem( MeasureItemEventArgs e )
@@ -418,36 +418,36 @@ namespace CustomControls
 
 			int spacing = 6;
 			int subW = 80;
-			int rightW = 300;
+			int nameW = 300;
 			// This repeats the column split from UpdateRectangles, but from the list's client
 			// width, so the note is measured at the same width it is drawn in. Both copies must
 			// change together or rows will be sized for the wrong wrap.
-			int leftW = parent.ClientSize.Width - spacing - subW - rightW;
-			if ( leftW < rightW )
+			int noteW = parent.ClientSize.Width - spacing - subW - nameW;
+			if ( noteW < nameW )
 			{
 				// This is the same even split as in UpdateRectangles, with the same rounding.
-				double avg = ( rightW + leftW ) / 2.0;
-				rightW = (int) avg;
-				leftW = (int) ( avg + 1.0 );
+				double avg = ( nameW + noteW ) / 2.0;
+				nameW = (int) avg;
+				noteW = (int) ( avg + 1.0 );
 			}
 
 			// Only the note is measured when it has text, otherwise the description, matching the
 			// choice made in OnDrawItem. With neither, the row keeps minHeight.
-			int item_HEIGHT = 0;
+			int itemHeight = 0;
 			if ( doc.Note.Length > 0 )
-				item_HEIGHT = MeasureHeightOfText( e.Graphics, leftW, doc.Note );
+				itemHeight = MeasureHeightOfText( e.Graphics, noteW, doc.Note );
 			else
 			if ( doc.Description.Length > 0 )
-				item_HEIGHT = MeasureHeightOfText( e.Graphics, leftW, doc.Description );
+				itemHeight = MeasureHeightOfText( e.Graphics, noteW, doc.Description );
 
 			// Row height is kept within 40 to 200 pixels. Taller text is clipped rather than
 			// growing the row.
-			if ( item_HEIGHT < minHeight )
-				item_HEIGHT = minHeight;
-			if ( item_HEIGHT > maxHeight )
-				item_HEIGHT = maxHeight;
+			if ( itemHeight < minHeight )
+				itemHeight = minHeight;
+			if ( itemHeight > maxHeight )
+				itemHeight = maxHeight;
 
-			e.ItemHeight = item_HEIGHT;
+			e.ItemHeight = itemHeight;
 		}
 
 		public void OnMouseUp( MouseEventArgs ev )
