@@ -662,7 +662,7 @@ namespace CustomControls
 						// example, 800x600 becomes 200x150.
 						if (image.Size.Width > 200) {
 							int w1 = 200;
-							int h1 = (int) ((((double) image.Size.Height) / ((double) image.Size.Width)) * 200);
+							int h1 = (int) ((((double) image.Size.Height) / image.Size.Width) * w1);
 							Image.GetThumbnailImageAbort dummyCallBack = new Image.GetThumbnailImageAbort(ThumbnailCallback);
 							Image fullSize = image;
 							image = image.GetThumbnailImage(w1, h1, dummyCallBack, IntPtr.Zero);
@@ -685,7 +685,7 @@ namespace CustomControls
 		private static Image ScrapeImage(IntPtr browserHandle, Rectangle area) {
 			// The copy reads whatever is currently on screen in that window area, so any
 			// overlapping window is captured too.
-			Graphics gfxSrc = Graphics.FromHwnd(new IntPtr(browserHandle.ToInt32()));
+			Graphics gfxSrc = Graphics.FromHwnd(browserHandle);
 			IntPtr dcSrc = gfxSrc.GetHdc();
 			Image image = new Bitmap(area.Width, area.Height);
 			Graphics gfxDest = Graphics.FromImage(image);
