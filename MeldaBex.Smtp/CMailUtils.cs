@@ -21,23 +21,23 @@ namespace MeldaBex.Smtp
         {
             byte[] buffer;
             FileStream stream = File.OpenRead(filename);
-            MemoryStream stream2 = new MemoryStream();
+            MemoryStream memoryStream = new MemoryStream();
             buffer = new byte[0x400];
             while (true)
             {
-                int num = stream.Read(buffer, 0, buffer.Length);
-                if (num <= 0)
+                int count = stream.Read(buffer, 0, buffer.Length);
+                if (count <= 0)
                 {
                     break;
                 }
-                stream2.Write(buffer, 0, num);
+                memoryStream.Write(buffer, 0, count);
             }
             // Decoding happens only after the loop, so a multi-byte sequence split across two
             // chunks is still seen whole.
-            string @string = Encoding.ASCII.GetString(stream2.ToArray());
+            string text = Encoding.ASCII.GetString(memoryStream.ToArray());
             stream.Close();
-            stream2.Close();
-            return @string;
+            memoryStream.Close();
+            return text;
         }
 
         /// <summary>
@@ -54,18 +54,18 @@ namespace MeldaBex.Smtp
             buffer = new byte[0x400];
             while (true)
             {
-                int num = responseStream.Read(buffer, 0, 0x400);
-                if (num <= 0)
+                int count = responseStream.Read(buffer, 0, buffer.Length);
+                if (count <= 0)
                 {
                     break;
                 }
-                stream.Write(buffer, 0, num);
+                stream.Write(buffer, 0, count);
             }
-            byte[] buffer3 = stream.ToArray();
+            byte[] data = stream.ToArray();
             stream.Close();
             responseStream.Close();
             response.Close();
-            return Encoding.ASCII.GetString(buffer3);
+            return Encoding.ASCII.GetString(data);
         }
 
         /// <summary>
@@ -96,12 +96,12 @@ namespace MeldaBex.Smtp
             buffer = new byte[0x400];
             while (true)
             {
-                int num = responseStream.Read(buffer, 0, 0x400);
-                if (num <= 0)
+                int count = responseStream.Read(buffer, 0, buffer.Length);
+                if (count <= 0)
                 {
                     break;
                 }
-                stream.Write(buffer, 0, num);
+                stream.Write(buffer, 0, count);
             }
             stream.Close();
             responseStream.Close();
@@ -133,24 +133,24 @@ namespace MeldaBex.Smtp
             match = regex.Match(text);
             while (match.Success)
             {
-                string str = match.Groups[1].Value;
-                str = str.Replace("<", "");
-                str = str.Replace(">", "");
+                string source = match.Groups[1].Value;
+                source = source.Replace("<", "");
+                source = source.Replace(">", "");
                 // The suffix test is case-sensitive, so a name ending in ".GIF" is not collected.
-                if ((((str.EndsWith(".gif") | str.EndsWith(".gif'")) | str.EndsWith(".gif\"")) | str.EndsWith(".jpg")) | str.EndsWith(".jpg'") | str.EndsWith(".jpg \"") | str.EndsWith(".jpeg") | str.EndsWith(".jpeg'") | str.EndsWith(".jpeg'\"") | str.EndsWith(".bmp") | str.EndsWith(".bmp'") | str.EndsWith(".bmp\""))
+                if ((((source.EndsWith(".gif") | source.EndsWith(".gif'")) | source.EndsWith(".gif\"")) | source.EndsWith(".jpg")) | source.EndsWith(".jpg'") | source.EndsWith(".jpg \"") | source.EndsWith(".jpeg") | source.EndsWith(".jpeg'") | source.EndsWith(".jpeg'\"") | source.EndsWith(".bmp") | source.EndsWith(".bmp'") | source.EndsWith(".bmp\""))
                 {
                     // A value that opens with a quote is added only if it also ends with one, and
                     // then both are dropped.
-                    if (str.StartsWith("'") | str.StartsWith("\""))
+                    if (source.StartsWith("'") | source.StartsWith("\""))
                     {
-                        if ((str.EndsWith("'") | str.EndsWith("\"")) && !list.Contains(str.Substring(1, str.Length - 2)))
+                        if ((source.EndsWith("'") | source.EndsWith("\"")) && !list.Contains(source.Substring(1, source.Length - 2)))
                         {
-                            list.Add(str.Substring(1, str.Length - 2));
+                            list.Add(source.Substring(1, source.Length - 2));
                         }
                     }
-                    else if (!list.Contains(str.Substring(0, str.Length)))
+                    else if (!list.Contains(source.Substring(0, source.Length)))
                     {
-                        list.Add(str.Substring(0, str.Length));
+                        list.Add(source.Substring(0, source.Length));
                     }
                 }
                 match = match.NextMatch();
@@ -190,25 +190,25 @@ namespace MeldaBex.Smtp
         {
             Regex regex = new Regex("(?:" + names + ")\\s*=\\s*(?:\"(?<1>[^\"]*)\"|(?<1>\\S+))", RegexOptions.ExplicitCapture | RegexOptions.IgnoreCase);
             StringBuilder builder = new StringBuilder();
-            int num = 0;
+            int copied = 0;
             Match match = regex.Match(text);
             while (match.Success)
             {
                 Group group = match.Groups[1];
-                string str = group.Value.Replace("<", "").Replace(">", "");
-                if ((str.Length > 1) && (str.StartsWith("'") | str.StartsWith("\"")) && (str.EndsWith("'") | str.EndsWith("\"")))
+                string value = group.Value.Replace("<", "").Replace(">", "");
+                if ((value.Length > 1) && (value.StartsWith("'") | value.StartsWith("\"")) && (value.EndsWith("'") | value.EndsWith("\"")))
                 {
-                    str = str.Substring(1, str.Length - 2);
+                    value = value.Substring(1, value.Length - 2);
                 }
-                if (str.Length > 0)
+                if (value.Length > 0)
                 {
-                    builder.Append(text, num, group.Index - num);
-                    builder.Append(group.Value.Replace(str, convert(str)));
-                    num = group.Index + group.Length;
+                    builder.Append(text, copied, group.Index - copied);
+                    builder.Append(group.Value.Replace(value, convert(value)));
+                    copied = group.Index + group.Length;
                 }
                 match = match.NextMatch();
             }
-            builder.Append(text, num, text.Length - num);
+            builder.Append(text, copied, text.Length - copied);
             return builder.ToString();
         }
 
@@ -222,38 +222,37 @@ namespace MeldaBex.Smtp
             Match match = regex.Match(text);
             StringBuilder builder = new StringBuilder();
             string strSource = "";
-            int num = 0;
-            int num2 = 0;
+            int position = 0;
+            int shift = 0;
             while (match.Success)
             {
-                string str2 = match.Groups[1].Value;
-                str2 = str2.Replace("<", "");
-                str2 = str2.Replace(">", "");
-                if ((str2.EndsWith(".css") | str2.EndsWith(".css'")) | str2.EndsWith(".css\""))
+                string href = match.Groups[1].Value;
+                href = href.Replace("<", "");
+                href = href.Replace(">", "");
+                if ((href.EndsWith(".css") | href.EndsWith(".css'")) | href.EndsWith(".css\""))
                 {
-                    if (str2.StartsWith("'") | str2.StartsWith("\""))
+                    if (href.StartsWith("'") | href.StartsWith("\""))
                     {
-                        if (str2.EndsWith("'") | str2.EndsWith("\""))
+                        if (href.EndsWith("'") | href.EndsWith("\""))
                         {
-                            strSource = str2.Substring(1, str2.Length - 2);
+                            strSource = href.Substring(1, href.Length - 2);
                             // Plus one skips the opening quote that group 1 keeps for a
                             // single-quoted value.
-                            num = (match.Groups[1].Index - num2) + 1;
-                            text = text.Insert(num, "cid:mcss");
-                            text = text.Remove(num + "cid:mcss".Length, str2.Substring(1, str2.Length - 2).Length);
+                            position = (match.Groups[1].Index - shift) + 1;
+                            text = text.Insert(position, "cid:mcss");
+                            text = text.Remove(position + "cid:mcss".Length, href.Substring(1, href.Length - 2).Length);
                             // The offset tracks how far the text has shifted; with one replacement
                             // before the loop stops it has no later use.
-                            num2 = ((str2.Length - "cid:mcss".Length) + num2) - 2;
+                            shift = ((href.Length - "cid:mcss".Length) + shift) - 2;
                         }
                     }
                     else
                     {
-                        strSource = str2.Substring(0, str2.Length);
-                        num = match.Groups[1].Index - num2;
-                        text = text.Insert(num, "cid:mcss");
-                        string str3 = text;
-                        text = str3.Remove(num + "cid:mcss".Length, str2.Substring(0, str2.Length).Length);
-                        num2 = (str2.Length - "cid:mcss".Length) + num2;
+                        strSource = href.Substring(0, href.Length);
+                        position = match.Groups[1].Index - shift;
+                        text = text.Insert(position, "cid:mcss");
+                        text = text.Remove(position + "cid:mcss".Length, href.Substring(0, href.Length).Length);
+                        shift = (href.Length - "cid:mcss".Length) + shift;
                     }
                     builder.Append(CMimeUtils.GetMimeCssPart(strSource, "mcss"));
                     // Only the first stylesheet link is rewritten, since every part shares the
