@@ -603,7 +603,6 @@ public class CSmtpMail : ILicensedComponent
     int i;
     StringBuilder objSB;
     int j;
-    CRecipient objRecipient;
     int k;
 
     if (!string.IsNullOrEmpty(message.BodySource))
@@ -649,9 +648,8 @@ public class CSmtpMail : ILicensedComponent
     }
     if (message.RecipientDataSource == null)
     {
-      foreach (CRecipient objEntry in message.Recipients)
+      foreach (CRecipient objRecipient in message.Recipients)
       {
-        objRecipient = objEntry;
         SendSingle(message.Sender.ToString(), objRecipient.ToString(), objRecipient.Type, message.Subject,
             message.Body, message.BodyFormat, message.Attachments);
       }
@@ -710,8 +708,7 @@ public class CSmtpMail : ILicensedComponent
     {
       if (objCMailMessage.RecipientDataSource.GetType() == typeof(System.Data.DataSet))
       {
-        System.Data.DataSet objDataSet = new System.Data.DataSet();
-        objDataSet = (System.Data.DataSet)(objCMailMessage.RecipientDataSource);
+        System.Data.DataSet objDataSet = (System.Data.DataSet)(objCMailMessage.RecipientDataSource);
         if (string.IsNullOrEmpty(objCMailMessage.RecipientDataMember))
         {
           objDatatable = objDataSet.Tables[0];
@@ -727,8 +724,7 @@ public class CSmtpMail : ILicensedComponent
       }
       else if (objCMailMessage.RecipientDataSource.GetType() == typeof(System.Data.DataView))
       {
-        System.Data.DataView objDataView = new System.Data.DataView();
-        objDataView = (System.Data.DataView)(objCMailMessage.RecipientDataSource);
+        System.Data.DataView objDataView = (System.Data.DataView)(objCMailMessage.RecipientDataSource);
         // Only the view's underlying table is used, so the view's row filter and sort order have
         // no effect here.
         objDatatable = objDataView.Table;
@@ -739,8 +735,7 @@ public class CSmtpMail : ILicensedComponent
         System.Data.IDataReader objIDataReader = (System.Data.IDataReader)(objCMailMessage.RecipientDataSource);
         try
         {
-          System.Data.DataTable objDatatblSchema = new System.Data.DataTable();
-          objDatatblSchema = objIDataReader.GetSchemaTable();
+          System.Data.DataTable objDatatblSchema = objIDataReader.GetSchemaTable();
           // The rows go into a table of this send's own, not into an earlier send's or the caller's.
           objDatatable = new System.Data.DataTable();
           for (int i = 0; i <= objDatatblSchema.Rows.Count - 1; i++)
