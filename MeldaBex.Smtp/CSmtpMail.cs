@@ -775,19 +775,19 @@ public class CSmtpMail : ILicensedComponent
     Byte[] b;
 
     //returns timeout if no response within timeout value
-    double startsTimeValue;
-    double endTimeValue;
+    double startSeconds;
+    double elapsedSeconds;
     TimeSpan objTspan;
 
     // Seconds since a fixed point, not since midnight, so a wait across midnight still times out.
     objTspan = new TimeSpan(DateTime.UtcNow.Ticks);
-    startsTimeValue = objTspan.TotalSeconds;
+    startSeconds = objTspan.TotalSeconds;
     b = new byte[this.client.ReceiveBufferSize + 1];
     while (this.clientstream.DataAvailable == false)
     {
       objTspan = new TimeSpan(DateTime.UtcNow.Ticks);
-      endTimeValue = objTspan.TotalSeconds - startsTimeValue;
-      if (endTimeValue > SmtpServerConfig.Timeout)
+      elapsedSeconds = objTspan.TotalSeconds - startSeconds;
+      if (elapsedSeconds > SmtpServerConfig.Timeout)
       {
         return "TIMEOUT";
       }
