@@ -93,11 +93,11 @@ internal class CMimeUtils
   internal static string GetMimeCssPart(string pCssPath, string pCid)
   {
     int i;
-    string strEncodedCssText = "";
-    strEncodedCssText = strEncodedCssText + "\r\n--NextMimePart\r\n";
-    strEncodedCssText = strEncodedCssText + "Content-ID: <" + pCid + ">\r\n";
-    strEncodedCssText = strEncodedCssText + "Content-Type: text/css; charset=us-ascii\r\n";
-    strEncodedCssText = strEncodedCssText + "Content-Transfer-Encoding: quoted-printable\r\n\r\n";
+    string strCssPartHeader = "";
+    strCssPartHeader = strCssPartHeader + "\r\n--NextMimePart\r\n";
+    strCssPartHeader = strCssPartHeader + "Content-ID: <" + pCid + ">\r\n";
+    strCssPartHeader = strCssPartHeader + "Content-Type: text/css; charset=us-ascii\r\n";
+    strCssPartHeader = strCssPartHeader + "Content-Transfer-Encoding: quoted-printable\r\n\r\n";
 
     string strCssText;
     string strRetVal = null;
@@ -124,7 +124,7 @@ internal class CMimeUtils
       }
       strRetVal = strRetVal + "=\r\n";
     }
-    return strEncodedCssText + strRetVal;
+    return strCssPartHeader + strRetVal;
 
   }
 
