@@ -1,6 +1,5 @@
 namespace MeldaBex.Smtp
 {
-    using Microsoft.VisualBasic.CompilerServices;
     using System;
 
     /// <summary>
@@ -30,13 +29,13 @@ namespace MeldaBex.Smtp
         internal string GetFilePathAndName()
         {
             // A relative path throws here, because Uri requires an absolute form.
-            Uri uri = new Uri(StringType.FromObject(this.AttachmentSource));
+            Uri uri = new Uri((string)this.AttachmentSource);
             // Only "http" is matched, so an https address is returned as given.
-            if (StringType.StrCmp(uri.Scheme.ToLower(), "http", false) == 0)
+            if (uri.Scheme.ToLower() == "http")
             {
-                return CMailUtils.SaveTextFromUrl(StringType.FromObject(this.AttachmentSource));
+                return CMailUtils.SaveTextFromUrl((string)this.AttachmentSource);
             }
-            return StringType.FromObject(this.AttachmentSource);
+            return (string)this.AttachmentSource;
         }
     }
 }
