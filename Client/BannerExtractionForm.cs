@@ -159,7 +159,7 @@ namespace Client
 						// This is reset per message. NavigateError can change it while the page
 						// loads.
 						status = Doc.STATUS_NONE;
-						bool b = false;
+						bool timedOut = false;
 						try {
 						
 							url = message.url;
@@ -172,11 +172,11 @@ namespace Client
 								// only means that a document matching the URL completed.
 								while (browser.ReadyState != SHDocVw.tagREADYSTATE.READYSTATE_COMPLETE)
 								{
-									// Wait returns false after 15 seconds without a pulse, so b is
+									// Wait returns false after 15 seconds without a pulse, so timedOut is
 									// true on timeout. A page that never matches the requested URL
 									// always ends this way.
-									b = !Monitor.Wait(documentCompleteLock, new TimeSpan(0, 0, 15));						
-									if (b)
+									timedOut = !Monitor.Wait(documentCompleteLock, new TimeSpan(0, 0, 15));						
+									if (timedOut)
 									{
 										browser.Stop();
 										Console.WriteLine(Thread.Name + ": timed out");
@@ -242,7 +242,7 @@ namespace Client
 								message.description = "";
 								Console.WriteLine("GetSearchWords exception: " + e.Message);
 							}
-							if (b)
+							if (timedOut)
 							{
 								message.status = Doc.STATUS_TIMED_OUT;
 							}
