@@ -208,7 +208,7 @@ namespace Client {
 		private void WatchForMailBox() {
 			EnumWindowsItem myWindow = new EnumWindowsItem(new IntPtr(Convert.ToInt32(this.myMailBoxName)));
 			DatabaseChangedDelegate updateAllMethod = new DatabaseChangedDelegate(this.UpdateAll);
-			DisplayModeChangedDelegate displayModelChangedMethod = new DisplayModeChangedDelegate(this.UpdateDisplayModeInterface);
+			DisplayModeChangedDelegate displayModeChangedMethod = new DisplayModeChangedDelegate(this.UpdateDisplayModeInterface);
 			while(true) {
 				try {
 					string content = (string)myMailBox.Content;
@@ -234,7 +234,7 @@ namespace Client {
 									this.FilterTag = "";
 									this.packageListView.SelectedItems.Clear();
 								}));
-								this.uriList.BeginInvoke(displayModelChangedMethod);
+								this.uriList.BeginInvoke(displayModeChangedMethod);
 								this.uriList.BeginInvoke(updateAllMethod);
 							} else if(launchAction.Equals("history")) {
 								this.uriList.BeginInvoke(new MethodInvoker(delegate {
@@ -245,7 +245,7 @@ namespace Client {
 									this.FilterTag = "";
 									this.packageListView.SelectedItems.Clear();
 								}));
-								this.uriList.BeginInvoke(displayModelChangedMethod);
+								this.uriList.BeginInvoke(displayModeChangedMethod);
 								this.uriList.BeginInvoke(updateAllMethod);
 							} else if(launchAction.Equals("search")) {
 								; // NO-OP
