@@ -468,20 +468,20 @@ namespace Client
 			//
 			// email server setup
 			//
-			MeldaBex.Smtp.CMailMessage message2 = new MeldaBex.Smtp.CMailMessage();
-			message2.Sender.DisplayName = this.SenderName;
-			message2.Sender.Email = this.SenderEmail;
-			message2.Body = body;
-			message2.BodyFormat = MeldaBex.Smtp.CMailMessageFormat.HTML;
-			message2.ImageDisplayMode = MeldaBex.Smtp.CMailMessageImageMode.Embeded;
-			message2.Subject = subject;
+			MeldaBex.Smtp.CMailMessage mailMessage = new MeldaBex.Smtp.CMailMessage();
+			mailMessage.Sender.DisplayName = this.SenderName;
+			mailMessage.Sender.Email = this.SenderEmail;
+			mailMessage.Body = body;
+			mailMessage.BodyFormat = MeldaBex.Smtp.CMailMessageFormat.HTML;
+			mailMessage.ImageDisplayMode = MeldaBex.Smtp.CMailMessageImageMode.Embeded;
+			mailMessage.Subject = subject;
 			// Each embedded image gets the content id of its list index, matching the ids
 			// SaveTempImage and SavePermanentImage wrote into the body.
 			for (int i = 0; i < imageList.Count; i++) {
 				MeldaBex.Smtp.CEmbeddedImage image = new MeldaBex.Smtp.CEmbeddedImage();
 				image.Cid = this.ImageIndexToMessageId(i);
 				image.ImageSource = (string) imageList[i];
-				message2.EmbeddedImageList.Add(image); 
+				mailMessage.EmbeddedImageList.Add(image); 
 				image = null;
 			}
 
@@ -489,7 +489,7 @@ namespace Client
 			String attachmentFile = Path.Combine(tmpdir, "BookmarkImport.pmark");
 			this.CreateAttachment(packages, attachmentFile);
 			MeldaBex.Smtp.CMailAttachment attachment = new MeldaBex.Smtp.CMailAttachment(attachmentFile);
-			message2.Attachments.Add(attachment);
+			mailMessage.Attachments.Add(attachment);
 
 			//
 			// email smtp
@@ -497,8 +497,8 @@ namespace Client
 			foreach (MiveLinDomain.Contact contact in contacts)
 			{
 				MeldaBex.Smtp.CRecipient recipient = new MeldaBex.Smtp.CRecipient(contact.DisplayName, contact.Email);
-				message2.Recipients.Add(recipient);
-				message2.SendMode = MeldaBex.Smtp.CMailSendingMode.MailingList;
+				mailMessage.Recipients.Add(recipient);
+				mailMessage.SendMode = MeldaBex.Smtp.CMailSendingMode.MailingList;
 			}
 
 			MeldaBex.Smtp.CSmtpMail smtp = new MeldaBex.Smtp.CSmtpMail();
@@ -508,7 +508,7 @@ namespace Client
 			smtp.SmtpServerConfig.Password = this.AccountPassword;
 			smtp.LicenseKey = "YOUR_LICENSE_KEY";
  
-			smtp.Send(message2);	
+			smtp.Send(mailMessage);	
 			// The library reports failure through LastError rather than an exception, so a
 			// non-empty value is rethrown.
 			if (!smtp.LastError.Equals(""))
