@@ -158,7 +158,7 @@ namespace Client
 		/// The index here must match the position in imageList, because SendPackagesLocal pairs
 		/// each image with the same content id by that index.
 		/// </summary>
-		private String ImageIndexToMessageId(int n) 
+		private String ImageIndexToContentId(int n) 
 		{
 			return "img" + Convert.ToString(n) + "@example-software.example";
 		}
@@ -177,10 +177,10 @@ namespace Client
 			imageList.Add(f);
 			switch(this.mode){
 				// Count-1 is the index of the image just added.
-				case EmailServerMode.LOCAL: return this.localImageCIDPrefix + ImageIndexToMessageId(imageList.Count-1);
+				case EmailServerMode.LOCAL: return this.localImageCIDPrefix + ImageIndexToContentId(imageList.Count-1);
 				case EmailServerMode.PREVIEW: return f;
 				case EmailServerMode.REMOTE:
-				default: return this.remoteImageCIDPrefix + ImageIndexToMessageId(imageList.Count-1);
+				default: return this.remoteImageCIDPrefix + ImageIndexToContentId(imageList.Count-1);
 			}
 		}
 
@@ -211,10 +211,10 @@ namespace Client
 			}
 
 			switch(this.mode){
-				case EmailServerMode.LOCAL: return this.localImageCIDPrefix + ImageIndexToMessageId(i);
+				case EmailServerMode.LOCAL: return this.localImageCIDPrefix + ImageIndexToContentId(i);
 				case EmailServerMode.PREVIEW: return fullpath;
 				case EmailServerMode.REMOTE:
-				default: return this.remoteImageCIDPrefix + ImageIndexToMessageId(i);
+				default: return this.remoteImageCIDPrefix + ImageIndexToContentId(i);
 			}
 		}
 
@@ -479,7 +479,7 @@ namespace Client
 			// SaveTempImage and SavePermanentImage wrote into the body.
 			for (int i = 0; i < imageList.Count; i++) {
 				MeldaBex.Smtp.CEmbeddedImage image = new MeldaBex.Smtp.CEmbeddedImage();
-				image.Cid = this.ImageIndexToMessageId(i);
+				image.Cid = this.ImageIndexToContentId(i);
 				image.ImageSource = (string) imageList[i];
 				mailMessage.EmbeddedImageList.Add(image); 
 				image = null;
@@ -555,7 +555,7 @@ namespace Client
 
 			ImageFileStruct[] images = new ImageFileStruct[imageList.Count];
 			for (int i = 0; i < imageList.Count; i++) {
-				images[i].cid = this.ImageIndexToMessageId(i);
+				images[i].cid = this.ImageIndexToContentId(i);
 				images[i].filename = Path.GetFileName((string) imageList[i]);
 				images[i].data = File.ReadAllBytes((string) imageList[i]);
 			}
