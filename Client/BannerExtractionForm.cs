@@ -378,7 +378,7 @@ namespace Client
 						count++;
 						countPanel.Text = String.Format("{0}/{1} done", count, total);
 						// Percentage done. For example, 3 of 12 gives 25.
-						progressBar.Value = (int) (((double)count / (double) total) * 100);
+						progressBar.Value = (int) (((double)count / total) * 100);
 
 						DateTime now = System.DateTime.Now;
 						TimeSpan tsDiff = now.Subtract(t0);

@@ -829,7 +829,7 @@ namespace Client {
 			SortRecord yRecord = (SortRecord)y;
 
 			// If the result is not equal, then return it
-			int result = (-((IComparable)xRecord.searchRank).CompareTo(yRecord.searchRank));
+			int result = (-xRecord.searchRank.CompareTo(yRecord.searchRank));
 			if(result != 0) {
 				return result;
 			}
