@@ -154,8 +154,7 @@ namespace Client
 					documents.Clear();					
 					try 
 					{
-						object o = inChannel.Receive();
-						Message message = (Message)o;
+						Message message = (Message)inChannel.Receive();
 						// This is reset per message. NavigateError can change it while the page
 						// loads.
 						status = Doc.STATUS_NONE;
@@ -373,8 +372,7 @@ namespace Client
 				{
 					try
 					{
-						object o = inChannel.Receive();
-						Message message = (Message)o;
+						Message message = (Message)inChannel.Receive();
 						count++;
 						countPanel.Text = String.Format("{0}/{1} done", count, total);
 						// Percentage done. For example, 3 of 12 gives 25.

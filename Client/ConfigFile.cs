@@ -78,10 +78,9 @@ public class ConfigFile
   private void Deserialize()
   { // Opens a file and deserializes the data it holds.
     data.Clear();
-    String settingsPath = filename;
-    if(File.Exists(settingsPath))
+    if(File.Exists(filename))
     {
-      Stream stream = new FileStream(settingsPath, FileMode.Open);
+      Stream stream = new FileStream(filename, FileMode.Open);
       try  
       {
         BinaryFormatter serializer = new BinaryFormatter();

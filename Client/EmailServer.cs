@@ -428,10 +428,9 @@ namespace Client
 			this.XmlPackages(xml, message, packages, style, tmpdir, imageList, out numLinks, out numPackages);
 			xml.Close();
 
-			string l2 = sb.ToString();
 			// Restores the line-break markers as HTML tags after escaping is done, so user text
 			// cannot add other tags but keeps its breaks.
-			string l3 = l2.Replace("~br~", "<br/>");
+			string packagesXml = sb.ToString().Replace("~br~", "<br/>");
 
 			// convert to html
 			string xslfile = PathTool.GetPath("emailServer.xslfile", "");
@@ -442,7 +441,7 @@ namespace Client
 			// fails.
 			using (StreamReader xslReader = new StreamReader(xslfile))
 				xslt.Load(new XmlTextReader(xslReader), null, null); // load the stylesheet.
-			xslt.Transform(new XPathDocument(new StringReader(l3)),null,output,null);	
+			xslt.Transform(new XPathDocument(new StringReader(packagesXml)),null,output,null);	
 
 			return output.ToString();
 		}
