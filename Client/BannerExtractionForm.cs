@@ -154,12 +154,11 @@ namespace Client
 					documents.Clear();					
 					try 
 					{
-						object o = inChannel.Receive();
-						Message message = (Message)o;
+						Message message = (Message)inChannel.Receive();
 						// This is reset per message. NavigateError can change it while the page
 						// loads.
 						status = Doc.STATUS_NONE;
-						bool b = false;
+						bool timedOut = false;
 						try {
 						
 							url = message.url;
@@ -172,11 +171,11 @@ namespace Client
 								// only means that a document matching the URL completed.
 								while (browser.ReadyState != SHDocVw.tagREADYSTATE.READYSTATE_COMPLETE)
 								{
-									// Wait returns false after 15 seconds without a pulse, so b is
+									// Wait returns false after 15 seconds without a pulse, so timedOut is
 									// true on timeout. A page that never matches the requested URL
 									// always ends this way.
-									b = !Monitor.Wait(documentCompleteLock, new TimeSpan(0, 0, 15));						
-									if (b)
+									timedOut = !Monitor.Wait(documentCompleteLock, new TimeSpan(0, 0, 15));						
+									if (timedOut)
 									{
 										browser.Stop();
 										Console.WriteLine(Thread.Name + ": timed out");
@@ -242,7 +241,7 @@ namespace Client
 								message.description = "";
 								Console.WriteLine("GetSearchWords exception: " + e.Message);
 							}
-							if (b)
+							if (timedOut)
 							{
 								message.status = Doc.STATUS_TIMED_OUT;
 							}
@@ -373,12 +372,11 @@ namespace Client
 				{
 					try
 					{
-						object o = inChannel.Receive();
-						Message message = (Message)o;
+						Message message = (Message)inChannel.Receive();
 						count++;
 						countPanel.Text = String.Format("{0}/{1} done", count, total);
 						// Percentage done. For example, 3 of 12 gives 25.
-						progressBar.Value = (int) (((double)count / (double) total) * 100);
+						progressBar.Value = (int) (((double)count / total) * 100);
 
 						DateTime now = System.DateTime.Now;
 						TimeSpan tsDiff = now.Subtract(t0);

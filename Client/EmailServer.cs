@@ -158,7 +158,7 @@ namespace Client
 		/// The index here must match the position in imageList, because SendPackagesLocal pairs
 		/// each image with the same content id by that index.
 		/// </summary>
-		private String ImageIndexToMessageId(int n) 
+		private String ImageIndexToContentId(int n) 
 		{
 			return "img" + Convert.ToString(n) + "@example-software.example";
 		}
@@ -177,10 +177,10 @@ namespace Client
 			imageList.Add(f);
 			switch(this.mode){
 				// Count-1 is the index of the image just added.
-				case EmailServerMode.LOCAL: return this.localImageCIDPrefix + ImageIndexToMessageId(imageList.Count-1);
+				case EmailServerMode.LOCAL: return this.localImageCIDPrefix + ImageIndexToContentId(imageList.Count-1);
 				case EmailServerMode.PREVIEW: return f;
 				case EmailServerMode.REMOTE:
-				default: return this.remoteImageCIDPrefix + ImageIndexToMessageId(imageList.Count-1);
+				default: return this.remoteImageCIDPrefix + ImageIndexToContentId(imageList.Count-1);
 			}
 		}
 
@@ -211,10 +211,10 @@ namespace Client
 			}
 
 			switch(this.mode){
-				case EmailServerMode.LOCAL: return this.localImageCIDPrefix + ImageIndexToMessageId(i);
+				case EmailServerMode.LOCAL: return this.localImageCIDPrefix + ImageIndexToContentId(i);
 				case EmailServerMode.PREVIEW: return fullpath;
 				case EmailServerMode.REMOTE:
-				default: return this.remoteImageCIDPrefix + ImageIndexToMessageId(i);
+				default: return this.remoteImageCIDPrefix + ImageIndexToContentId(i);
 			}
 		}
 
@@ -428,10 +428,9 @@ namespace Client
 			this.XmlPackages(xml, message, packages, style, tmpdir, imageList, out numLinks, out numPackages);
 			xml.Close();
 
-			string l2 = sb.ToString();
 			// Restores the line-break markers as HTML tags after escaping is done, so user text
 			// cannot add other tags but keeps its breaks.
-			string l3 = l2.Replace("~br~", "<br/>");
+			string packagesXml = sb.ToString().Replace("~br~", "<br/>");
 
 			// convert to html
 			string xslfile = PathTool.GetPath("emailServer.xslfile", "");
@@ -442,7 +441,7 @@ namespace Client
 			// fails.
 			using (StreamReader xslReader = new StreamReader(xslfile))
 				xslt.Load(new XmlTextReader(xslReader), null, null); // load the stylesheet.
-			xslt.Transform(new XPathDocument(new StringReader(l3)),null,output,null);	
+			xslt.Transform(new XPathDocument(new StringReader(packagesXml)),null,output,null);	
 
 			return output.ToString();
 		}
@@ -468,20 +467,20 @@ namespace Client
 			//
 			// email server setup
 			//
-			MeldaBex.Smtp.CMailMessage message2 = new MeldaBex.Smtp.CMailMessage();
-			message2.Sender.DisplayName = this.SenderName;
-			message2.Sender.Email = this.SenderEmail;
-			message2.Body = body;
-			message2.BodyFormat = MeldaBex.Smtp.CMailMessageFormat.HTML;
-			message2.ImageDisplayMode = MeldaBex.Smtp.CMailMessageImageMode.Embeded;
-			message2.Subject = subject;
+			MeldaBex.Smtp.CMailMessage mailMessage = new MeldaBex.Smtp.CMailMessage();
+			mailMessage.Sender.DisplayName = this.SenderName;
+			mailMessage.Sender.Email = this.SenderEmail;
+			mailMessage.Body = body;
+			mailMessage.BodyFormat = MeldaBex.Smtp.CMailMessageFormat.HTML;
+			mailMessage.ImageDisplayMode = MeldaBex.Smtp.CMailMessageImageMode.Embeded;
+			mailMessage.Subject = subject;
 			// Each embedded image gets the content id of its list index, matching the ids
 			// SaveTempImage and SavePermanentImage wrote into the body.
 			for (int i = 0; i < imageList.Count; i++) {
 				MeldaBex.Smtp.CEmbeddedImage image = new MeldaBex.Smtp.CEmbeddedImage();
-				image.Cid = this.ImageIndexToMessageId(i);
+				image.Cid = this.ImageIndexToContentId(i);
 				image.ImageSource = (string) imageList[i];
-				message2.EmbeddedImageList.Add(image); 
+				mailMessage.EmbeddedImageList.Add(image); 
 				image = null;
 			}
 
@@ -489,7 +488,7 @@ namespace Client
 			String attachmentFile = Path.Combine(tmpdir, "BookmarkImport.pmark");
 			this.CreateAttachment(packages, attachmentFile);
 			MeldaBex.Smtp.CMailAttachment attachment = new MeldaBex.Smtp.CMailAttachment(attachmentFile);
-			message2.Attachments.Add(attachment);
+			mailMessage.Attachments.Add(attachment);
 
 			//
 			// email smtp
@@ -497,8 +496,8 @@ namespace Client
 			foreach (MiveLinDomain.Contact contact in contacts)
 			{
 				MeldaBex.Smtp.CRecipient recipient = new MeldaBex.Smtp.CRecipient(contact.DisplayName, contact.Email);
-				message2.Recipients.Add(recipient);
-				message2.SendMode = MeldaBex.Smtp.CMailSendingMode.MailingList;
+				mailMessage.Recipients.Add(recipient);
+				mailMessage.SendMode = MeldaBex.Smtp.CMailSendingMode.MailingList;
 			}
 
 			MeldaBex.Smtp.CSmtpMail smtp = new MeldaBex.Smtp.CSmtpMail();
@@ -508,7 +507,7 @@ namespace Client
 			smtp.SmtpServerConfig.Password = this.AccountPassword;
 			smtp.LicenseKey = "YOUR_LICENSE_KEY";
  
-			smtp.Send(message2);	
+			smtp.Send(mailMessage);	
 			// The library reports failure through LastError rather than an exception, so a
 			// non-empty value is rethrown.
 			if (!smtp.LastError.Equals(""))
@@ -555,7 +554,7 @@ namespace Client
 
 			ImageFileStruct[] images = new ImageFileStruct[imageList.Count];
 			for (int i = 0; i < imageList.Count; i++) {
-				images[i].cid = this.ImageIndexToMessageId(i);
+				images[i].cid = this.ImageIndexToContentId(i);
 				images[i].filename = Path.GetFileName((string) imageList[i]);
 				images[i].data = File.ReadAllBytes((string) imageList[i]);
 			}
