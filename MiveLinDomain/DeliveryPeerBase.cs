@@ -69,8 +69,7 @@ namespace MiveLinDomain
 			StringBuilder sql = new StringBuilder("insert into pc_Delivery (id, package, contact, subject, message, style, time) values (");
 			
 			// id
-			long generate_id = connection.generateId();
-			obj.Id = generate_id;
+			obj.Id = connection.generateId();
 			sql.Append(ConvertTool.toDatabase(obj.Id) + ",");
 			
 			// package

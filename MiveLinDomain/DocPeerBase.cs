@@ -148,8 +148,7 @@ namespace MiveLinDomain
 			StringBuilder sql = new StringBuilder("insert into pc_Doc (id, name, description, uri, lastUsed, timesUsed, rank, tag, note, status) values (");
 			
 			// id
-			long generate_id = connection.generateId();
-			obj.Id = generate_id;
+			obj.Id = connection.generateId();
 			sql.Append(ConvertTool.toDatabase(obj.Id) + ",");
 			
 			// name

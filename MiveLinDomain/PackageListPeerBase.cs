@@ -38,8 +38,7 @@ namespace MiveLinDomain
       // A link row stores only the two ids; nothing here checks that the document or package
       // exists.
       StringBuilder sb = new StringBuilder("insert into pc_PackageList (id, doc, package) values (");
-      long id = connection.generateId();
-      obj.Id = id;
+      obj.Id = connection.generateId();
       sb.Append(ConvertTool.toDatabase(obj.Id) + ",");
       sb.Append(ConvertTool.toDatabase(obj.Doc) + ",");
       sb.Append(ConvertTool.toDatabase(obj.Package) + ");");

@@ -44,8 +44,7 @@ namespace MiveLinDomain
       StringBuilder sb = new StringBuilder("insert into pc_Package (id, name, icon, notes) values (");
       // A fresh id is always drawn and written back to the object, replacing any id it already
       // had.
-      long id = connection.generateId();
-      obj.Id = id;
+      obj.Id = connection.generateId();
       sb.Append(ConvertTool.toDatabase(obj.Id) + ",");
       sb.Append(ConvertTool.toDatabase(obj.Name) + ",");
       sb.Append(ConvertTool.toDatabase(obj.Icon) + ",");

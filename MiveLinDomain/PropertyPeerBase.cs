@@ -46,8 +46,7 @@ namespace MiveLinDomain
 			StringBuilder sb = new StringBuilder( "insert into pc_Property (id, name, val) values (" );
 			// The id comes from the connection and is written back into obj before the SQL is
 			// built, so Inserting listeners already see the new id.
-			long id = (long) (connection.generateId() );
-			obj.Id = id;
+			obj.Id = connection.generateId();
 			sb.Append( ConvertTool.toDatabase( obj.Id ) + "," );
 			sb.Append( ConvertTool.toDatabase( obj.Name ) + "," );
 			sb.Append( ConvertTool.toDatabase( obj.Val ) + ");" );

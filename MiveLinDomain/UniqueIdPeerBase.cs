@@ -45,8 +45,7 @@ namespace MiveLinDomain
 			StringBuilder sb = new StringBuilder( "insert into pc_UniqueId (id, nextid) values (" );
 			// The row id comes from the connection's generator, not from this table's nextid
 			// value.
-			long id = (long) ( connection.generateId() );
-			obj.Id = id;
+			obj.Id = connection.generateId();
 			sb.Append( ConvertTool.toDatabase( obj.Id ) + "," );
 			sb.Append( ConvertTool.toDatabase( obj.Nextid ) + ");" );
 
