@@ -88,15 +88,15 @@ public class DocPeer : DocPeerBase
 
   public static string NormalizeUri(string uri)
   {
-    var Uri = new Uri(uri, true);
-    return Uri.AbsoluteUri;
+    var parsed = new Uri(uri, true);
+    return parsed.AbsoluteUri;
   }
 
   public static string ConvertUriToName(string uri)
   {
-    var Uri = new Uri(uri, true);
+    var parsed = new Uri(uri, true);
     // The name is the host plus path, so the scheme, query and fragment are dropped.
-    return Uri.Host + Uri.LocalPath;
+    return parsed.Host + parsed.LocalPath;
   }
 
   /// <summary>
