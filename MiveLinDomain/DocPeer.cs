@@ -137,7 +137,7 @@ public class DocPeer : DocPeerBase
 
     // Rule 1: long titles are broken in places where separators are, &
     //         if there is more than 40 chars still remaining, after the
-    //         separator, TruncateName the title keep only the front part and
+    //         separator, truncate the title keep only the front part and
     //         get rid of the rest.
     name = TruncateName(name, @"([;:\|]|\.+ +|\.\.+|-+ +|--+|=+ +|==+|/+ +|//+| +\(+| +\[+|>+ +)");
     if(name.Length <= 40)
