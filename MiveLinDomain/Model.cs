@@ -107,18 +107,18 @@ namespace MiveLinDomain
 				
 			// Every model is switched before any event fires, so a listener that reads another
 			// model already finds it on the new database.
-			foreach(Model cont in modelList)
+			foreach(Model model in modelList)
 			{
 				// Models whose connection is null stay without one.
-				if (cont.Connection != null)
-					cont.Connection = Database.Connection.createConnection (databaseName);
+				if (model.Connection != null)
+					model.Connection = Database.Connection.createConnection (databaseName);
 			}
 			
 			//trigger DatabaseSwitched events
-			foreach(Model cont in modelList)
+			foreach(Model model in modelList)
 			{
-				if (cont.Connection != null && cont.databaseSwitched != null)
-					cont.databaseSwitched (null, new EventArgs());
+				if (model.Connection != null && model.databaseSwitched != null)
+					model.databaseSwitched (null, new EventArgs());
 			}
 		}
 		
