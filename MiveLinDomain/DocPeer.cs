@@ -88,15 +88,15 @@ public class DocPeer : DocPeerBase
 
   public static string NormalizeUri(string uri)
   {
-    var Uri = new Uri(uri, true);
-    return Uri.AbsoluteUri;
+    var parsed = new Uri(uri, true);
+    return parsed.AbsoluteUri;
   }
 
   public static string ConvertUriToName(string uri)
   {
-    var Uri = new Uri(uri, true);
+    var parsed = new Uri(uri, true);
     // The name is the host plus path, so the scheme, query and fragment are dropped.
-    return Uri.Host + Uri.LocalPath;
+    return parsed.Host + parsed.LocalPath;
   }
 
   /// <summary>
@@ -137,7 +137,7 @@ public class DocPeer : DocPeerBase
 
     // Rule 1: long titles are broken in places where separators are, &
     //         if there is more than 40 chars still remaining, after the
-    //         separator, TruncateName the title keep only the front part and
+    //         separator, truncate the title keep only the front part and
     //         get rid of the rest.
     name = TruncateName(name, @"([;:\|]|\.+ +|\.\.+|-+ +|--+|=+ +|==+|/+ +|//+| +\(+| +\[+|>+ +)");
     if(name.Length <= 40)
