@@ -25,10 +25,10 @@ namespace Util
 			Byte[] temp = System.Text.Encoding.ASCII.GetBytes(password);
 			MD5 hash = new MD5CryptoServiceProvider();
 			Byte[] hashed = hash.ComputeHash(temp);
-			Byte[] key = new Byte[8];
+			Byte[] iv = new Byte[8];
         
-			Array.Copy(hashed, 8, key, 0, 8);
-			return key;
+			Array.Copy(hashed, 8, iv, 0, 8);
+			return iv;
 		}
 
 		public static Byte[] RandomIV() {

@@ -18,32 +18,32 @@ namespace Util
 
 		static PathTool()
 		{
-			string userRoot = System.IO.Path.Combine("LanneNo", "MiveLin");
-			string commonAppDataPath = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), userRoot);
-			string commonProgramPath = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), userRoot);
+			string productFolder = System.IO.Path.Combine("LanneNo", "MiveLin");
+			string appDataPath = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), productFolder);
+			string programPath = System.IO.Path.Combine(System.Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), productFolder);
 
 			// Keys that are not in this table resolve under this program folder combined with the
 			// caller's default.
-			paths.Add("dflt", commonProgramPath);
+			paths.Add("dflt", programPath);
 
 			// These are per-user data locations, which can be written to. The program-folder
 			// entries below are the files that ship with the program.
-			paths.Add("emailServer.tmpimagedir",    System.IO.Path.Combine(commonAppDataPath, "tmpimages"));
-			paths.Add("mivelin.databasefile",      System.IO.Path.Combine(commonAppDataPath, "mivelin.db"));
-			paths.Add("config.dat",                 System.IO.Path.Combine(commonAppDataPath, "config.dat"));
-			paths.Add("package.images.user",        System.IO.Path.Combine(commonAppDataPath, "packageimages"));
+			paths.Add("emailServer.tmpimagedir",    System.IO.Path.Combine(appDataPath, "tmpimages"));
+			paths.Add("mivelin.databasefile",      System.IO.Path.Combine(appDataPath, "mivelin.db"));
+			paths.Add("config.dat",                 System.IO.Path.Combine(appDataPath, "config.dat"));
+			paths.Add("package.images.user",        System.IO.Path.Combine(appDataPath, "packageimages"));
 
 			// builtin paths
 
-			paths.Add("old.mivelin.databasefile",  System.IO.Path.Combine(commonProgramPath, "mivelin.db"));
+			paths.Add("old.mivelin.databasefile",  System.IO.Path.Combine(programPath, "mivelin.db"));
 
-			paths.Add("images",                     System.IO.Path.Combine(commonProgramPath, "images"));
-			paths.Add("package.images.builtin",     System.IO.Path.Combine(commonProgramPath, "packageimages"));
+			paths.Add("images",                     System.IO.Path.Combine(programPath, "images"));
+			paths.Add("package.images.builtin",     System.IO.Path.Combine(programPath, "packageimages"));
 
-			paths.Add("emailServer.xslfile",        System.IO.Path.Combine(commonProgramPath, "templates", "package.xsl"));
-			paths.Add("helpfile",                   System.IO.Path.Combine(commonProgramPath, "help_mark.chm"));
-			paths.Add("mivelin.executable",        System.IO.Path.Combine(commonProgramPath, "MiveLin.exe"));
-			paths.Add("mivelin.schemafile",        System.IO.Path.Combine(commonProgramPath, "clientSchema.sql"));
+			paths.Add("emailServer.xslfile",        System.IO.Path.Combine(programPath, "templates", "package.xsl"));
+			paths.Add("helpfile",                   System.IO.Path.Combine(programPath, "help_mark.chm"));
+			paths.Add("mivelin.executable",        System.IO.Path.Combine(programPath, "MiveLin.exe"));
+			paths.Add("mivelin.schemafile",        System.IO.Path.Combine(programPath, "clientSchema.sql"));
 		}
 
 		/// <summary>
