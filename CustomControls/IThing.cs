@@ -22,44 +22,4 @@ namespace CustomControls
 		void SetTip(Point loc);
 		void EditItemAtClickLocation(Point loc);
 	}
-
-	public partial class RatingThing
-	{
-		public void SetBounds(int x, int y, int width, int height)
-		{
-			this.bounds = new Rectangle(x, y, width, height);
-		}
-	}
-
-	public partial class FrequencyThing
-	{
-		public void SetBounds(int x, int y, int width, int height)
-		{
-			this.bounds = new Rectangle(x, y, width, height);
-		}
-	}
-
-	public partial class ImageThing
-	{
-		public void SetBounds(int x, int y, int width, int height)
-		{
-			this.bounds = new Rectangle(x, y, width, height);
-		}
-	}
-
-	public partial class TextThing
-	{
-		public void SetBounds(int x, int y, int width, int height)
-		{
-			this.bounds = new Rectangle(x, y, width, height);
-		}
-	}
-
-	public enum UriListSortMode { NAME, URI, RATING, HISTORY, FREQUENCY }
-
-	public enum UriListSortDirection { NORMAL, REVERSE }
-
-	public enum UriListDisplayItemMode { PLAIN, DETAIL, BANNER, COMPRESSED }
-
-	public enum UriListDisplaySubMode { RATING, FREQUENCY, HISTORY }
 }
